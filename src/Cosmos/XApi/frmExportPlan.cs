@@ -1,0 +1,21 @@
+using DevExpress.XtraEditors;
+using System.Windows.Forms;
+
+namespace Cosmos.XApi
+{
+    /// <summary>
+    /// Form med ovanför export av borrplan.
+    /// </summary>
+    public partial class frmExportPlan : XtraForm, Calnoza.WinForms.IFormTranslationCheck
+    {
+        /// <summary>
+        /// Selects which validation area an export check depends on; All covers every area.
+        /// </summary>
+        public enum ValidationDependency {
+            All,
+            Rules,
+            ActualLoading,
+            SurfaceTieUp,
+        }
+    }
+}
