@@ -11,7 +11,7 @@ using Galmevo.RMLibrary;
 using Galmevo.SPCommon.Classes;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPCommon.Tools;
-using Galmevo.Utils.UndoOperation;
+using static Galmevo.Utils.UndoOperation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

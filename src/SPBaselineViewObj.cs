@@ -1,4 +1,4 @@
-using Calnoza.Utils;
+using Adapa.Utils;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using Galmevo.EVLibrary;

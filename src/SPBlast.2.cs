@@ -17,7 +17,7 @@ using Galmevo.SPCommon.Properties;
 using Galmevo.SPCommon.Vibration;
 using Galmevo.SPReporting;
 using Galmevo.Utils;
-using Galmevo.Utils.UndoOperation;
+using static Galmevo.Utils.UndoOperation;
 using SHOTPlus.Shared.DesignAdjustment;
 using SHOTPlus.Shared.FSL;
 using SPCosmos.GalmevoGeoApi;

@@ -6,9 +6,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Schema;
-using Calnoza.Utils.IO;
-using Calnoza.Utils.IO.Attributes;
-using Calnoza.WinForms;
+using Adapa.Utils.IO;
+using Adapa.Utils.IO.Attributes;
+using Adapa.WinForms;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.CommonDesign.Enums;
@@ -32,7 +32,7 @@ using Galmevo.SPReporting.ZZ202;
 using Galmevo.SPReporting.ZZ54;
 using Galmevo.SPReporting.ZZScript;
 using Galmevo.Utils;
-using Galmevo.Utils.UndoOperation;
+using static Galmevo.Utils.UndoOperation;
 using DevExpress.XtraEditors;
 
 namespace Galmevo.SPCommon

@@ -10,7 +10,7 @@ using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.SPReporting;
 using Galmevo.SPCommon.Vibration;
-using Calnoza.WinForms;
+using Adapa.WinForms;
 
 namespace Galmevo.SPCommon
 {

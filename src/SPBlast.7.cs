@@ -6,7 +6,7 @@ using System.Xml;
 using Galmevo.Utils;
 using Galmevo.Utils.Compression;
 using Galmevo.Utils.OperationModifier;
-using Galmevo.Utils.UndoOperation;
+using static Galmevo.Utils.UndoOperation;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.CommonDesign;

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using DevExpress.XtraEditors;
 
-using Calnoza.WinForms;
+using Adapa.WinForms;
 using Galmevo.EVLibrary;
 using Galmevo.CommonDesign;
 
@@ -13,8 +13,8 @@ using Galmevo.SPCommon.Imports;
 using Galmevo.SPCommon.Imports.DeviGyro;
 using Galmevo.SPCommon.Properties;
 using Galmevo.Utils.IO;
-using Calnoza.Utils.IO;
-using Galmevo.Utils.UndoOperation;
+using Adapa.Utils.IO;
+using static Galmevo.Utils.UndoOperation;
 using Galmevo.CommonDesign.Vibration;
 using Galmevo.SPCommon.Overpressure;
 using DevExpress.XtraCharts;
@@ -57,7 +57,7 @@ namespace Galmevo.SPCommon
             double interval = 2.0D;  // meters
             ILayer pointLayer;
 
-            if (!frmSelectSegmentIntervals.Execute(Calnoza.WinForms.AppUtils.MainForm, this.LayerManager, this.LayerManager.DefaultLayer, out pointLayer, ref interval))
+            if (!frmSelectSegmentIntervals.Execute(Adapa.WinForms.AppUtils.MainForm, this.LayerManager, this.LayerManager.DefaultLayer, out pointLayer, ref interval))
             {
                 return;
             }
@@ -268,7 +268,7 @@ namespace Galmevo.SPCommon
                 XtraMessageBox.Show(StrResources.stExpandSurfaceNothingSelected);
                 return;
             }
-            frmDelaunayExtrapolate.Execute(Calnoza.WinForms.AppUtils.MainForm, this, surfaces);
+            frmDelaunayExtrapolate.Execute(Adapa.WinForms.AppUtils.MainForm, this, surfaces);
             this.RefreshViews();
         }
 
@@ -367,7 +367,7 @@ namespace Galmevo.SPCommon
                 return;
             }
             double spacing;
-            if (!frmSimplifySurfaceOptions.Execute(Calnoza.WinForms.AppUtils.MainForm, out spacing))
+            if (!frmSimplifySurfaceOptions.Execute(Adapa.WinForms.AppUtils.MainForm, out spacing))
             {
                 return;
             }
@@ -495,7 +495,7 @@ namespace Galmevo.SPCommon
             double spacing;
             bool deleteOld;
 
-            if (!frmDecimateSurfaceOptions.Execute(Calnoza.WinForms.AppUtils.MainForm, this.LayerManager, this.LayerManager.DefaultLayer, out layer, out spacing, out deleteOld))
+            if (!frmDecimateSurfaceOptions.Execute(Adapa.WinForms.AppUtils.MainForm, this.LayerManager, this.LayerManager.DefaultLayer, out layer, out spacing, out deleteOld))
             {
                 return;
             }
@@ -723,7 +723,7 @@ namespace Galmevo.SPCommon
 
             ILayer layer;
 
-            if (!frmSelectLayerDlg.Execute(Calnoza.WinForms.AppUtils.MainForm, StrResources.stCreateDelaunaySelectLayer, this.LayerManager as BaseLayerManager, (this.LayerManager as BaseLayerManager).GroupByID(3), surface1.Layer, true, out layer))
+            if (!frmSelectLayerDlg.Execute(Adapa.WinForms.AppUtils.MainForm, StrResources.stCreateDelaunaySelectLayer, this.LayerManager as BaseLayerManager, (this.LayerManager as BaseLayerManager).GroupByID(3), surface1.Layer, true, out layer))
             {
                 return;
             }
@@ -757,7 +757,7 @@ namespace Galmevo.SPCommon
 
             ILayer layer;
 
-            if (!frmSelectLayerDlg.Execute(Calnoza.WinForms.AppUtils.MainForm, StrResources.stCreateDelaunaySelectLayer, this.LayerManager as BaseLayerManager, (this.LayerManager as BaseLayerManager).GroupByID(3), surface1.Layer, true, out layer))
+            if (!frmSelectLayerDlg.Execute(Adapa.WinForms.AppUtils.MainForm, StrResources.stCreateDelaunaySelectLayer, this.LayerManager as BaseLayerManager, (this.LayerManager as BaseLayerManager).GroupByID(3), surface1.Layer, true, out layer))
             {
                 return;
             }

@@ -1,6 +1,6 @@
-using Calnoza.Utils;
-using Calnoza.Utils.IO;
-using Calnoza.WinForms;
+using Adapa.Utils;
+using Adapa.Utils.IO;
+using Adapa.WinForms;
 using C5;
 using CommonDesign_Client;
 using Cosmos.Holes.Contracts.Get;

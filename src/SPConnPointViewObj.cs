@@ -5,7 +5,7 @@ using Galmevo.Utils;
 using Galmevo.WinForms;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
-using ModeSet = Calnoza.Utils.Set<Galmevo.EVLibrary.ViewObjectMode>;
+using ModeSet = Adapa.Utils.Set<Galmevo.EVLibrary.ViewObjectMode>;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace Galmevo.SPCommon

@@ -1,5 +1,5 @@
 using System.Drawing;
-using Calnoza.Utils;
+using Adapa.Utils;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.BlastContext;
 using Galmevo.CommonDesign.CDDefinitions;

@@ -3,7 +3,7 @@ using System.Text;
 using Galmevo.EVLibrary;
 using Galmevo.CommonDesign;
 using Galmevo.Utils;
-using Calnoza.Utils;
+using Adapa.Utils;
 using System.Drawing;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;

@@ -3,7 +3,7 @@ using Galmevo.EVLibrary;
 using System.Drawing;
 using OpenTK.Graphics.OpenGL;
 using Galmevo.Utils;
-using Calnoza.Utils;
+using Adapa.Utils;
 
 namespace Galmevo.SPCommon
 {

@@ -1,6 +1,6 @@
 using System;
 using Galmevo.Utils;
-using Calnoza.Utils;
+using Adapa.Utils;
 using OpenTK;
 using Galmevo.EVLibrary;
 using System.Drawing;

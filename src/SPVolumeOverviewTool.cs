@@ -32,7 +32,7 @@ namespace Galmevo.SPCommon
             // The window is created once and reused on later clicks, until Closing or ClearProject
             // drops it.
             _Workbox = _Workbox ?? new frmVolumeOverview();
-            _Workbox.Owner = Calnoza.WinForms.AppUtils.MainForm;
+            _Workbox.Owner = Adapa.WinForms.AppUtils.MainForm;
             _Workbox.Show();
         }
 

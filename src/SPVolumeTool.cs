@@ -36,7 +36,7 @@ namespace Galmevo.SPCommon
             if (_Workbox == null)
             {
                 _Workbox = new frmVolumeWizard();
-                _Workbox.Owner = Calnoza.WinForms.AppUtils.MainForm;
+                _Workbox.Owner = Adapa.WinForms.AppUtils.MainForm;
                 ((frmVolumeWizard)_Workbox).Tool = this;
             }
             _Workbox.Show();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Adapa.Utils;
-using Galmevo.Utils.UndoManager;
+using static Galmevo.Utils.UndoManager;
 using Adapa.Utils.IO;
 using System.Xml;
 using System.Xml.Schema;

@@ -13,7 +13,7 @@ using ExtendedUtilities;
 using Galmevo.CommonDesign;
 using Galmevo.RMLibrary;
 using Galmevo.Utils;
-using Galmevo.Utils.UndoManager;
+using static Galmevo.Utils.UndoManager;
 
 using SPHole_MonteCarlo;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Galmevo.CommonDesign;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Properties;
-using Calnoza.WinForms;
+using Adapa.WinForms;
 
 namespace Galmevo.SPCommon.Classes
 {

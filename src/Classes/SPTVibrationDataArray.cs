@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Calnoza.Utils;
-using Calnoza.Utils.IO;
+using Adapa.Utils;
+using Adapa.Utils.IO;
 using Galmevo.Utils;
 
 namespace Galmevo.SPCommon.Classes
@@ -91,7 +91,7 @@ namespace Galmevo.SPCommon.Classes
 
             // Replaces the list instance rather than filling it, so anyone holding the old Data
             // list no longer sees this object's contents.
-            _Data = CalnozaUtils.DeepCloneList<SPTVibrationDataPoint>(pt._Data);
+            _Data = AdapaUtils.DeepCloneList<SPTVibrationDataPoint>(pt._Data);
         }
         #endregion
 

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Calnoza.Utils.IO;
+using Adapa.Utils.IO;
 using Galmevo.Utils;
 
 namespace Galmevo.SPCommon.Classes

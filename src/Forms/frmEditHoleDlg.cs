@@ -22,7 +22,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Calnoza.WinForms;
+using Adapa.WinForms;
 
 namespace Galmevo.SPCommon.Forms
 {

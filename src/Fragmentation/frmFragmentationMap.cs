@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Calnoza.WinForms;
+using Adapa.WinForms;
 using DevExpress.Charts.Native;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
@@ -255,7 +255,7 @@ namespace Galmevo.SPCommon.Fragmentation
         private PopupMenu popupMenuExport;
         private BarButtonItem barExportOverallCurve;
         private BarButtonItem barExportCurveByHole;
-        private Calnoza.WinForms.WinControls.ClickableTrackBarControl clickableTrackBarControl1;
+        private Adapa.WinForms.WinControls.ClickableTrackBarControl clickableTrackBarControl1;
         private BarButtonItem mnuViewSetBlastOrientation;
 
         /// <summary>

@@ -4,13 +4,13 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Calnoza.Utils.IO;
+using Adapa.Utils.IO;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Classes;
-using static Calnoza.Utils.SimpleMath;
+using static Adapa.Utils.SimpleMath;
 
 namespace Galmevo.SPCommon.HoleTracking
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Calnoza.Utils;
-using Calnoza.Utils.IO;
+using Adapa.Utils;
+using Adapa.Utils.IO;
 using Galmevo.IREDES;
-using Galmevo.Utils.UndoManager;
+using static Galmevo.Utils.UndoManager;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -134,7 +134,7 @@ namespace Galmevo.SPCommon.IREDES
 
 			// The list is deep-cloned, so lines in the copy can be edited without changing the
 			// source table.
-			_Line = CalnozaUtils.DeepCloneList(lIL._Line);
+			_Line = AdapaUtils.DeepCloneList(lIL._Line);
 		}
 
 		public object Clone()

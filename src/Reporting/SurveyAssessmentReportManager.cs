@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using DevExpress.XtraPrinting;
 
-using Calnoza.WinForms;
+using Adapa.WinForms;
 using Galmevo.SPCommon.Properties;
 
 namespace Galmevo.SPCommon.Reporting {

@@ -4,7 +4,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Adapa.Utils;
 using Adapa.Utils.IO;
-using Galmevo.Utils.UndoManager;
+using static Galmevo.Utils.UndoManager;
 
 
 namespace Galmevo.SPCommon.Vibration

@@ -6,7 +6,7 @@ namespace Cosmos.XApi
     /// <summary>
     /// Form med ovanför export av borrplan.
     /// </summary>
-    public partial class frmExportPlan : XtraForm, Calnoza.WinForms.IFormTranslationCheck
+    public partial class frmExportPlan : XtraForm, Adapa.WinForms.IFormTranslationCheck
     {
         /// <summary>
         /// Selects which validation area an export check depends on; All covers every area.
