@@ -2,7 +2,7 @@ using OpenTK.Graphics.OpenGL;
 using System.Drawing;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.BaseLayer;
-using Galmevo.EVLibrary.TextPrinter;
+using static Galmevo.EVLibrary.TextPrinter;
 using Galmevo.SPCommon.Properties;
 using Adapa.Utils;
 using Galmevo.Utils;

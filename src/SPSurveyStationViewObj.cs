@@ -94,7 +94,7 @@ namespace Galmevo.SPCommon
             rect.Include(_Point.Coords);
         }
 
-        public override Boolean Join(int mouseX, int mouseY, int targetGrip, ref T3DVector coords)
+        public override bool Join(int mouseX, int mouseY, int targetGrip, ref T3DVector coords)
         {
             // Joining always snaps to the station's own position, whatever the mouse position or
             // grip.
@@ -102,7 +102,7 @@ namespace Galmevo.SPCommon
             return true;
         }
 
-        public override Boolean CanJoin(int grip)
+        public override bool CanJoin(int grip)
         {
             return true;
         }

@@ -341,7 +341,7 @@ namespace Galmevo.SPCommon
                         lra.Add(UNKNOWN_VALUE, lForeColor, glControl.BackColor);
 
                 System.Drawing.Point lPt;
-                Boolean lGradePt;
+                bool lGradePt;
                 // Labels anchor on the grade point only when the collar is hidden and the grade
                 // point is shown. Otherwise they anchor on the collar.
                 if ((!Blast.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.HoleCollar)) && Blast.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.GradePoint))
