@@ -10,7 +10,6 @@ using Galmevo.CommonDesign;
 using Adapa.Utils;
 using Adapa.WinForms;
 using Galmevo.Utils;
-using RM = Galmevo.RMLibrary.RMLibraryWin;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Printing;
 using Galmevo.SPCommon.Properties;

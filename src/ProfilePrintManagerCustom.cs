@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using DevExpress.XtraPrinting;
 using DevExpress.Utils;
-using DevExpress.XtraPrintingLinks;
 using System.Windows.Forms;
 using System.Drawing.Printing;
 using System.Data;

@@ -3,14 +3,12 @@ using Adapa.WinForms;
 using DevExpress.XtraEditors;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.EVLibrary.Clipper;
 using Galmevo.RMLibrary;
 using Galmevo.SPCommon.Classes;
 using Galmevo.SPCommon.Properties;
-using Galmevo.SPCommon.Tools;
 using static Galmevo.Utils.UndoOperation;
 using System;
 using System.Collections.Generic;
@@ -27,7 +25,6 @@ namespace Galmevo.SPCommon
     {
         #region Abstract functions
 
-        public abstract void AddHolesAlongSelectedLines();
         #endregion
 
         #region Public functions

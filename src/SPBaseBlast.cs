@@ -7,15 +7,11 @@ using DevExpress.XtraPrinting;
 using Newtonsoft.Json.Linq;
 using DevExpress.Utils;
 using DevExpress.XtraCharts;
-using DevExpress.XtraReports.UI;
 using System.Linq;
-using Cosmos.PlanLob.Contracts;
 using DevExpress.XtraEditors;
 using DevExpress.XtraVerticalGrid.Rows;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
-using Galmevo.EVLibrary.Forms;
 
 namespace Galmevo.SPCommon
 {

@@ -10,31 +10,18 @@ using C5;
 using DevExpress.XtraEditors;
 using DevExpress.XtraPrinting;
 using Galmevo.CommonDesign;
-using Galmevo.Cosmos.ShotplusData;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
-using Galmevo.EVLibrary.DesignElements;
 using Galmevo.IREDES;
-using Galmevo.SPCommon.BlisDataServices;
 using Galmevo.SPCommon.Classes;
-using Galmevo.SPCommon.Classes.LotLogic;
-using Galmevo.SPCommon.Classes.SPCosmosInterface;
-using Galmevo.SPCommon.Classes.SPIredesInterface;
-using Galmevo.SPCommon.Design;
-using Galmevo.SPCommon.DipDirectionImport;
 using Galmevo.SPCommon.Forms;
 using Galmevo.SPCommon.Properties;
-using Galmevo.SPCommon.TabularValues;
 using Galmevo.SPCommon.Vibration;
 using Galmevo.SPReporting;
 using Galmevo.SPReporting.Classes;
 using Galmevo.Utils;
 using DialogResult = System.Windows.Forms.DialogResult;
-using Galmevo.SPCommon.DelayCalculation;
-using SHOTPlus.Shared.BLIS;
-using BlastProperties = Galmevo.Cosmos.ShotplusData.BlastProperties;
 using Font = System.Drawing.Font;
-using Galmevo.HoleLogic.Abstractions;
 
 namespace Galmevo.SPCommon
 {
@@ -106,7 +93,7 @@ namespace Galmevo.SPCommon
             SetHolesLoadingOrder();
             // NumHoles counts holes that pass the same selection test used for rows and baselines.
             // A hole counts if it, its row, or its row's baseline is selected.
-            Reporting.Instance["NumHoles"] = numHoles;
+            SPReporting.Reporting.Instance["NumHoles"] = numHoles;
 
             if (sourceReq == REPORT_SOURCE_NAMES[0])
             {
@@ -599,7 +586,7 @@ namespace Galmevo.SPCommon
         {
             DRHoleType iredesHole = new DRHoleType();
 
-            if (version == IREDES.Versions.Version_1_2)
+            if (version == Galmevo.IREDES.Versions.Version_1_2)
             {
                 //For IREDES 1.2: Create a unique and numeric HoleName attrib    
                 int holeCount = (aHole.Owner as SPBaseBlast).Nodes.IndexOf(aHole);

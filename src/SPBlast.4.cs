@@ -7,17 +7,14 @@ using System.ServiceModel;
 using System.IO;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.Utils;
-using Galmevo.Utils.Text;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPCommon.Vibration;
 using Galmevo.SPReporting;
 using Adapa.Utils;
 using Adapa.Utils.IO;
 using Adapa.WinForms;
-using Adapa.WinForms.Utils;
 using DevExpress.XtraEditors;
 using Galmevo.RMLibrary;
 

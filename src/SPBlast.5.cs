@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Xml.Serialization;
 using Adapa.Utils.IO;
 using Adapa.Utils;
-using Adapa.DataEntry;
 using Galmevo.Utils;
 using Galmevo.CommonDesign;
 using Galmevo.RMLibrary;

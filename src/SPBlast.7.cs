@@ -4,35 +4,22 @@ using System.Linq;
 using System.Xml;
 
 using Galmevo.Utils;
-using Galmevo.Utils.Compression;
-using Galmevo.Utils.OperationModifier;
 using static Galmevo.Utils.UndoOperation;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.DesignAdjustments;
-using Galmevo.CommonDesign.Forms;
+using static Galmevo.CommonDesign.CDDefinitions;
 using Galmevo.RMLibrary;
-using Galmevo.RMLibrary.Classes;
 using Galmevo.SPCommon.Classes;
 using Galmevo.SPCommon.Vibration;
 using Galmevo.SPCommon.Fragmentation;
-using Galmevo.SPCommon.VisitorPattern;
-using Galmevo.SPCommon.SPCosmos;
-using Galmevo.SPCommon.Cosmos.XApi;
-using Galmevo.SPCommon.AVM;
 using Galmevo.SPReporting;
-using Galmevo.SPCommon.Query;
-using Galmevo.SPReporting.Datasets;
-using Galmevo.SPReporting.ReportFacade;
-using Galmevo.CommonDesign.Classes.Tables;
 using Galmevo.SPCommon.Properties;
 
 using Adapa.Utils;
 using Adapa.WinForms;
 using Adapa.Utils.IO;
-using Galmevo.SPCommon.Cosmos.Model;
 
 namespace Galmevo.SPCommon
 {

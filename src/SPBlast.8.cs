@@ -12,77 +12,24 @@ using System.Xml.Schema;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
-using Cosmos.Api.Contracts;
-using Cosmos.Api.Contracts.Model;
-using Cosmos.Authentication.RestClient.Services;
-using Cosmos.Contracts.Api;
-using Cosmos.ExternalApis.Contracts.Model;
-using Cosmos.ExternalApis.Contracts.Services;
-using Cosmos.HoleLogic.Abstractions.Contracts.Designs;
-using Cosmos.Holes.Contracts.Model;
-using Cosmos.PlanMetadata.Contracts.Model;
 
-using System.IO.Compression;
 using Ionic.Zip;
 
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraEditors;
 
 using Adapa.Utils.IO;
-using Galmevo.Cosmos;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.Cosmos;
+using static Galmevo.CommonDesign.CDDefinitions;
 using Galmevo.EVLibrary;
-using Galmevo.PaCalc;
-using Galmevo.RockMatrix;
-using Galmevo.Cosmos.Subsystem;
-using Galmevo.SPCommon.Blis;
-using Galmevo.SPCommon.CoordConvert;
-using Galmevo.SPCommon.HoleVisibility;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPReporting;
 using Galmevo.SPCommon.Vibration;
-using Galmevo.SPScheduling;
-using Galmevo.SPCommon.UIDefaults;
-using Galmevo.SPFlight;
 using Galmevo.Utils;
 using Galmevo.RMLibrary;
-using Galmevo.SPFlight.Dispersion;
-using Galmevo.CommonDesign.Design.DesignToolbox;
-using Galmevo.SPCommon.Server.DelayAdjustments;
-using Galmevo.SPCommon.Events;
 using Galmevo.SPCommon.Classes;
-using Galmevo.SPCommon.Blis.Calculators;
-using Galmevo.CommonDesign.Cosmos.Flyrock;
-using Galmevo.CommonDesign.Cosmos.DesignData;
-using Galmevo.SPCommon.Charting;
-using Galmevo.SPFlight.Metrics;
-using Galmevo.SPCore;
-using Galmevo.SPIVector;
-using Galmevo.SPMonteCarlo;
-using Galmevo.SPCommon.Entities;
-using Galmevo.SPCharting;
-using Galmevo.SPReporting.StandardFields;
-using Galmevo.SPCommon.BML.Exporter;
-using Galmevo.FormsUtils;
 using Adapa.WinForms;
-using Galmevo.SPFlight.Modelling.Contracts;
-using Galmevo.SPFlight.Modelling.Contracts.Dispersion;
-using Galmevo.SPCommon.Multiseismic;
-using Galmevo.SPCommon.Modelling;
-using Galmevo.SPCommon.Wind;
-using Galmevo.SPCommon.UI.MapViewer;
-using Galmevo.SPFlyrockCalculator2;
-using Galmevo.SPCommon.BlastStudio;
-using Galmevo.SPCommon.ReconciledDrillComparison;
-using Galmevo.SPCommon.ReconciledDrillComparison.ModService;
-using Galmevo.SPCommon.Calculations.DelayConflation2;
-using Galmevo.SPCommon.Calculations;
 using Galmevo.SPCommon.Fragmentation;
-using Galmevo.SPCommon.Envmod;
-using Galmevo.SPVisualisation;
-using Galmevo.SPCommon.DrillDeviationPrediction;
-using SPPlot = Galmevo.SPCommon.Charting.SPPlot;
 
 namespace Galmevo.SPCommon
 {

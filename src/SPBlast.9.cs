@@ -9,10 +9,8 @@ using Adapa.WinForms;
 using Galmevo.SPCommon.Forms;
 using Galmevo.SPReporting.Classes;
 using Galmevo.SPReporting;
-using Ribbon4;
 using Galmevo.Utils;
 using DevExpress.Utils;
-using DevExpress.XtraReports.UI;
 using DevExpress.XtraCharts;
 using DevExpress.XtraEditors;
 using Adapa.Utils;
@@ -22,13 +20,10 @@ using System.IO;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPCommon.Classes;
 using System.Windows.Forms;
-using DevExpress.LookAndFeel;
-using DeviceId;
 using Galmevo.CommonDesign;
 using DevExpress.XtraGrid.Views.Grid;
 using OpenTK.Audio.OpenAL;
 using Galmevo.SPCommon.Vibration;
-using Galmevo.Tie;
 using System.Linq;
 
 namespace Galmevo.SPCommon
@@ -701,7 +696,7 @@ namespace Galmevo.SPCommon
             {
                 image2 = new Bitmap(PrintOptions.Image2Location);
             }
-            Image blastlogo = Resources.ProgramLogo;
+            Image blastlogo = Properties.Resources.ProgramLogo;
 
             // RPTHeader takes its arguments by position, so this order must match its constructor
             // exactly.

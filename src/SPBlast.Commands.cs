@@ -10,39 +10,13 @@ using Galmevo.CommonDesign;
 
 using Galmevo.SPCommon.Forms;
 using Galmevo.SPCommon.Imports;
-using Galmevo.SPCommon.Imports.DeviGyro;
 using Galmevo.SPCommon.Properties;
-using Galmevo.Utils.IO;
 using Adapa.Utils.IO;
 using static Galmevo.Utils.UndoOperation;
-using Galmevo.CommonDesign.Vibration;
-using Galmevo.SPCommon.Overpressure;
 using DevExpress.XtraCharts;
 using DevExpress.XtraEditors.Controls;
-using Galmevo.SPCommon.Plots;
 using Galmevo.Utils;
-using Galmevo.AppUtils.Utils;
-using Galmevo.Utils.MultiThread;
-using MonteCarlo.Lib;
-using Galmevo.SPCommon.Splitting;
-using Galmevo.Utils.Splitting;
-using Galmevo.Products;
-using Galmevo.Products.Contracts;
-using Galmevo.Cosmos.Security.Contracts;
-using Galmevo.SPCommon.Authentication;
-using Galmevo.SPCommon.Loader.APS.Services;
-using Galmevo.Cosmos.Products.Contracts;
-using Galmevo.SPCommon.Imports.CosmosSealedNonElectricBlaster;
-using Galmevo.Seismographs;
-using Galmevo.Utils.Analytics;
-using Galmevo.CommonDesign.Analytics;
 using Galmevo.EVLibrary.Classes;
-using Galmevo.SPCommon.Loader.APS.Services.Publish;
-using Galmevo.SPCommon.Imports.Mips;
-using Shotplus_Data;
-using SHOTPlus.Shared;
-using Galmevo.AppUtils;
-using Galmevo.SPCommon.BackupDataLoader;
 #pragma warning disable CS1591
 
 namespace Galmevo.SPCommon

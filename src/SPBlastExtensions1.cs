@@ -3,43 +3,23 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using Galmevo.CommonDesign;
-using Galmevo.Contracts;
 using Galmevo.Utils;
-using Galmevo.EV.IO;
 using Galmevo.EVLibrary;
-using Galmevo.EVLibrary.Exceptions;
-using Galmevo.EVLibrary.Contracts;
-using Galmevo.HoleLogic;
-using Galmevo.LOIP;
 using Galmevo.WinForms;
 using Galmevo.RMLibrary;
-using Galmevo.SPCommon.Controls;
-using Galmevo.SPCommon.MOCs;
-using Galmevo.SPCommon.MOCs.Controls;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPCommon.Vibration;
 using C5;
 using System.Xml.Serialization;
 using System.Windows.Forms.VisualStyles;
 using DevExpress.XtraGrid.Views.Grid;
-using MonteCarlo.lib;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraReports.UI;
-using Galmevo.Products.Contracts;
 using Galmevo.SPCommon.Classes;
 using Galmevo.SPReporting;
 using Galmevo.SPReporting.Classes;
 using Adapa.WinForms;
-using Adapa.Controls;
 using Adapa.Utils.IO;
-using Galmevo.Application;
 using TypeConverterAttribute = System.ComponentModel.TypeConverterAttribute;
-using Galmevo.Security;
-using SabreTools;
-using SabreTools.CustomWinControls.PrintDialog;
-using Galmevo.PlanMetadata.Contracts;
-using ShotPlus.Shared.Common;
-using ShotPlus.Shared.Models;
 
 namespace Galmevo.SPCommon
 {
@@ -57,7 +37,7 @@ namespace Galmevo.SPCommon
 
             foreach (var node in Holes())
             {
-                SPHole hole = node;
+                SPHole hole = (SPHole)node;
                 if (!selectedOnly || hole.Selected)
                 {
                     RPTHoleProximity item = new RPTHoleProximity

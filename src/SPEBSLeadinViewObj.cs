@@ -1,8 +1,8 @@
 using System.Drawing;
 using Adapa.Utils;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.BlastContext;
-using Galmevo.CommonDesign.CDDefinitions;
+using static Galmevo.CommonDesign.BlastContext;
+using static Galmevo.CommonDesign.CDDefinitions;
 using Galmevo.EVLibrary;
 using OpenTK.Graphics.OpenGL;
 using Point = System.Drawing.Point;

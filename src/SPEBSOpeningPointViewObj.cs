@@ -1,10 +1,11 @@
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
 using Galmevo.EVLibrary;
-using Galmevo.EVLibrary.BaseLayer;
+using static Galmevo.EVLibrary.BaseLayer;
 using static Galmevo.EVLibrary.TextPrinter;
 using Galmevo.SPCommon.Properties;
 using Adapa.Utils;
+using Adapa.WinForms;
 using Galmevo.Utils;
 
 using System;

@@ -340,7 +340,7 @@ namespace Galmevo.SPCommon
             realBackColor = glControl.GetColor(Color.Black);
             TextBlock rightLabel = _Hole.GetRightTextBlock(realBackColor, glControl.BackColor, glControl.GetColor(Color.Blue));
 
-            SizeF letterSize = glControl.MeasureString("A");
+            SizeF letterSize = glControl.MeasureString("A").Size;
 
             // Offsets are in character units, halved to centre, e.g. 8 px letter width and
             // TextXOffset 4 gives 16 px.

@@ -2,9 +2,7 @@ using System;
 using Galmevo.EVLibrary;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
-using Adapa.UnitConversion;
 using Adapa.Utils;
-using Galmevo.Orexcel;
 using Galmevo.Utils;
 
 namespace Galmevo.SPCommon

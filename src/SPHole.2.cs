@@ -6,14 +6,10 @@ using Adapa.Utils.IO;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.CommonDesign.Controls;
-using Galmevo.CommonDesign.HoleLogic;
-using Galmevo.CommonDesign.Initiation;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.SPCommon.Classes;
 using Galmevo.Utils;
-using Galmevo.Utils.GraphicUtils;
 using Galmevo.WinForms;
 using static Galmevo.CommonDesign.CDDefinitions;
 

@@ -1,19 +1,14 @@
 using Adapa.Utils.IO;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.Initiation;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary.Classes;
 using System;
 
 namespace Galmevo.SPCommon
 {
-    [XSerializable]
     public partial class SPHole : BaseHole, ILoadingRulesHoleData, IInitiationRulesHoleData, IBlastHoleData, IHoleLoading, IHoleSnapshotData, IHoleParameters, IVoronoiHole
     {
 
         #region private data
-        private SPBoreTrack _Boretrack = null;
-        private SPProfile _DevProfile = null;
 
         // Create the development profile for this hole
         //    Note, it is assumed that the hole's baseline has

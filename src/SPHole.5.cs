@@ -8,12 +8,6 @@ using System.Drawing.Printing;
 using DevExpress.XtraPrinting;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.DesignAdjustments;
-using Galmevo.CommonDesign.Events;
-using Galmevo.CommonDesign.Initiation;
-using Galmevo.CommonDesign.Initiation.Contracts;
-using Galmevo.CommonDesign.Initiation.ValueObjects;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.RMLibrary;
@@ -714,7 +708,7 @@ namespace Galmevo.SPCommon
             return GetPointDownHole(measured_distance, false);
         }
 
-        public static SPHole AddHole(IEntityOwner owner, T3DVector location, HoleDesignData holeData, Guid guid, bool useRL)
+        public static SPHole AddHole(IEntityOwner owner, T3DVector location, HoleDesignData holeData, Guid guid, bool useRL = false)
         {
             SPHole hole;
             hole = new SPHole(location, holeData, guid);

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.Initiation;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.RMLibrary;
@@ -13,7 +11,6 @@ using Galmevo.SPCommon.Classes;
 using Galmevo.SPCommon.HoleTracking;
 using Galmevo.Utils;
 using DevExpress.XtraEditors;
-using Adapa.Utils.Exceptions;
 using Cosmos.Authentication;
 
 namespace Galmevo.SPCommon

@@ -1,7 +1,6 @@
 using Adapa.Utils;
 using Adapa.WinForms;
 using Galmevo.CommonDesign;
-using Galmevo.Cosmos.DS.Abstractions;
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
 using Galmevo.SPCommon.Classes;

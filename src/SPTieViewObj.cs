@@ -5,7 +5,6 @@ using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using System;
 using System.Drawing;
-using Cosmos.HoleLogic.Abstractions.Contracts;
 using Adapa.Utils;
 using ItemType = Galmevo.RMLibrary.SelectorType;
 

@@ -3,20 +3,8 @@
 using System.Drawing;
 using System.Windows.Forms;
 using Adapa.WinForms;
-using DevExpress.Utils.Menu;
 using DevExpress.XtraEditors;
-using DevExpress.XtraTreeList;
-using DevExpress.XtraTreeList.Data;
-using DevExpress.XtraTreeList.Nodes;
-using Galmevo.EV.Helpers;
-using Galmevo.RMShotPlus;
-using Galmevo.SHOTPlus.CommonDesign;
-using Galmevo.SHOTPlus.Cosmos;
-using Galmevo.SHOTPlus.Interfaces;
-using Galmevo.SHOTPlus.Shared;
 using Galmevo.Utils;
-using SPCosmos;
-using SPCosmos.MetadataProvider;
 
 #endregion
 

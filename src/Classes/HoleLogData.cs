@@ -7,7 +7,6 @@ using Adapa.Utils.IO;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Galmevo.Shotplus.Data;
 
 namespace Galmevo.SPCommon.Classes
 {

@@ -14,17 +14,13 @@ using Cosmos.Holes.Contracts.Get;
 using Cosmos.Holes.Contracts.Post;
 using Cosmos.XApi;
 using DevExpress.XtraEditors;
-using MonteCarlo;
 using Newtonsoft.Json;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.BlastContext;
-using Galmevo.CommonDesign.Entity;
+using static Galmevo.CommonDesign.BlastContext;
 using Galmevo.RMLibrary;
 using Galmevo.SPCommon.Properties;
 using Galmevo.SPCosmos.Api;
 using Galmevo.SPCosmos.Client;
-using Galmevo.SPCosmos.Model;
-using SPCosmos.Classes;
 
 namespace Galmevo.SPCommon.Classes
 {

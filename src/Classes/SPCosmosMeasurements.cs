@@ -8,14 +8,12 @@ using Cosmos.XApi;
 
 using C5;
 
-using ExtendedUtilities;
 
 using Galmevo.CommonDesign;
 using Galmevo.RMLibrary;
 using Galmevo.Utils;
 using static Galmevo.Utils.UndoManager;
 
-using SPHole_MonteCarlo;
 
 using System;
 using System.Collections.Generic;

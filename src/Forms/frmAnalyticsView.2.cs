@@ -8,12 +8,7 @@ using Galmevo.Utils;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Controls;
 using DevExpress.XtraEditors;
-using Galmevo.Cosmos.Contracts.ProductManagement.PlanDetails;
-using Galmevo.ST.Contracts.Entities;
-using Galmevo.Cosmos.HoleLogic.Abstractions;
 using Adapa.WinForms;
-using Galmevo.SPCommon.Classes.Models;
-using SHOTPlus.Shared.Resources;
 
 namespace Galmevo.SPCommon.Forms
 {
@@ -37,8 +32,8 @@ namespace Galmevo.SPCommon.Forms
             // With zone of influence on, the indicator size is hidden except for powder or energy
             // factor when that check is itself set to zone of influence mode.
             bool enableCategoryAccuracyMode = !_ZoneOfInfluence ||
-                (_ExceptionType == SPHoleException.PowderFactor && _DataOwner.UserSettings.ExceptionPowderFactorMode == Blasting.Contracts.Domain.SP.SPPowderFactorRule.ZoneOfInfluence) ||
-                (_ExceptionType == SPHoleException.EnergyFactor && _DataOwner.UserSettings.ExceptionEnergyFactorMode == Blasting.Contracts.Domain.SP.SPEnergyFactorRule.ZoneOfInfluence);
+                (_ExceptionType == SPHoleException.PowderFactor && _DataOwner.UserSettings.ExceptionPowderFactorMode == (int)Blasting.Contracts.Domain.SP.SPPowderFactorRule.ZoneOfInfluence) ||
+                (_ExceptionType == SPHoleException.EnergyFactor && _DataOwner.UserSettings.ExceptionEnergyFactorMode == (int)Blasting.Contracts.Domain.SP.SPEnergyFactorRule.ZoneOfInfluence);
             mnuMainIndicatorSize.Visibility = enableCategoryAccuracyMode
                 ? DevExpress.XtraBars.BarItemVisibility.Always
                 : DevExpress.XtraBars.BarItemVisibility.Never;

@@ -15,8 +15,6 @@ using Galmevo.CommonDesign;
 using Galmevo.EVLibrary;
 using Galmevo.Utils;
 using Adapa.WinForms;
-using Galmevo.Explosives.UI;
-using Galmevo.Gamma.Interfaces;
 using Galmevo.SPReporting;
 
 namespace Galmevo.SPCommon.Forms

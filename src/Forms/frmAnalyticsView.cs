@@ -6,7 +6,6 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraTab;
 using Galmevo.SPCommon.Classes;
-using SHOTPlus.Services;
 using DevExpress.XtraCharts;
 using System;
 using System.ComponentModel;
@@ -14,10 +13,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Galmevo.CommonDesign.Controls;
-using Galmevo.CommonDesign.UnitsCalc;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Properties;
-using DevExpress.Data.Linq.Helpers;
 
 namespace Galmevo.SPCommon.Forms
 {

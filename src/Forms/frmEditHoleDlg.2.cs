@@ -13,8 +13,6 @@ using Galmevo.EVLibrary;
 using Galmevo.CommonDesign;
 using Galmevo.SPCosmos;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.Forms;
-using Galmevo.CommonDesign.Logic;
 using Galmevo.SPCommon.Properties;
 
 

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Galmevo.SPCommon.Classes;
-using Galmevo.SPCommon.Cosmos;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.EVLibrary;
@@ -16,7 +15,6 @@ using Galmevo.SPCosmos.Api;
 using Galmevo.SPCosmos.Client;
 using Galmevo.SPCosmos.Services;
 using Galmevo.Utils;
-using Galmevo.Utils.IO;
 using Galmevo.WinForms;
 using Adapa.WinForms;
 using Adapa.Utils.IO;
@@ -27,7 +25,6 @@ using Cosmos.Products.Contracts;
 using Cosmos.XApi;
 using DevExpress.XtraSplashScreen;
 using DevExpress.XtraVerticalGrid.Events;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 
 namespace Galmevo.SPCommon.Forms

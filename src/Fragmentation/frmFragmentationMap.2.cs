@@ -2,12 +2,9 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using OpenTK;
 using Galmevo.EVLibrary;
-using Galmevo.SHOTPlus.Shared;
 using Galmevo.SPReporting;
-using CommonDesign;
 using Adapa.WinForms;
 using Galmevo.SPCosmos;
-using Galmevo.SPCosmos.Fragmentation;
 
 namespace Galmevo.SPCommon.Fragmentation
 {

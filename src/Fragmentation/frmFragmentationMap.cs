@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Adapa.WinForms;
-using DevExpress.Charts.Native;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
 using DevExpress.XtraCharts;
@@ -15,40 +14,24 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraReports.UserDesigner;
 using DevExpress.XtraTab;
 using Newtonsoft.Json;
-using Galmevo.Contracts;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.BlastContext;
+using static Galmevo.CommonDesign.BlastContext;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.Cosmos.Contracts.DataStore;
-using Galmevo.Cosmos.Contracts.Product;
-using Galmevo.Cosmos.HoleLogic.DesignAdjustments;
-using Galmevo.CosmosCore.FragmentationProredict.Swebrec;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
-using Galmevo.RMLibrary.Classes;
-using Galmevo.SPCommon.Control;
 using Galmevo.SPCommon.Properties;
-using Galmevo.SPCommon.Visualisers;
-using Galmevo.SPMapDataSetTableAdapters;
-using Galmevo.SPReporting.Reports;
 using Galmevo.Utils;
 using Galmevo.WinForms;
-using SHOTPlus.Services;
-using SHOTPlus.Shared;
-using SHOTPlus.Shared.Helpers;
-using CategoryType = Galmevo.SPCommon.Visualisers.CategoryType;
 
 namespace Galmevo.SPCommon.Fragmentation
 {
     public partial class frmFragmentationMap : XtraForm, IEntityOwner, IFormTranslationCheck, INotifyObserver, IDelaunayLookup
     {
         private SwebrecBaseCase _BaseCase => _ModelData.BaseCase;
-        private BaseCaseDomainClass _Domain => _BaseCase.Domain;
-        private RMRockClass _Rock => _BaseCase.Rock;
+        private BaseCaseDomainClass _Domain => _BaseCase?.Domain;
+        private RMRockClass _Rock => _BaseCase?.Rock;
         private SPBlast? _Blast;
         private RMRockClassMgr? _RockClassMgr;
         private bool _ManualSet;

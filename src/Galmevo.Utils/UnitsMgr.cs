@@ -94,6 +94,12 @@ namespace Galmevo.Utils
 			return Convert(value, type, IsMetric);
 		}
 
+		/// <summary>Internal value to the current display system; null stays null.</summary>
+		public static double? Convert(double? value, UnitType type)
+		{
+			return value.HasValue ? Convert(value.Value, type, IsMetric) : (double?)null;
+		}
+
 		/// <summary>Internal value to the metric (metric = true) or imperial display system.</summary>
 		public static double Convert(double value, UnitType type, bool metric)
 		{
@@ -121,8 +127,14 @@ namespace Galmevo.Utils
 			return Convert(value, type).ToString(format, CultureInfo.CurrentCulture);
 		}
 
+		/// <summary>The converted value formatted, followed by its unit; empty when there is no value.</summary>
+		public static string DisplayStrWithUnits(this double? value, UnitType type, string format)
+		{
+			return value.HasValue ? DisplayStrWithUnits(value.Value, type, format) : "";
+		}
+
 		/// <summary>The converted value formatted, followed by its unit.</summary>
-		public static string DisplayStrWithUnits(double value, UnitType type, string format)
+		public static string DisplayStrWithUnits(this double value, UnitType type, string format)
 		{
 			string unit = UnitStr(type);
 			string str = DisplayStr(value, type, format);

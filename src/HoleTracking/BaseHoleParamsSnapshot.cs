@@ -7,10 +7,8 @@ using System.Xml.Serialization;
 using Adapa.Utils.IO;
 using Galmevo.CommonDesign;
 using Galmevo.CommonDesign.Classes;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Classes;
-using static Adapa.Utils.SimpleMath;
 
 namespace Galmevo.SPCommon.HoleTracking
 {

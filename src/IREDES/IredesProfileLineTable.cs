@@ -9,7 +9,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.Interfaces;
 using Galmevo.EVLibrary;
 
 namespace Galmevo.SPCommon.IREDES

@@ -1,10 +1,9 @@
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.CDDefinitions;
+using static Galmevo.CommonDesign.CDDefinitions;
 using Galmevo.CommonDesign.Classes;
 using Galmevo.EVLibrary;
 using Galmevo.RMLibrary;
 using Galmevo.Utils;
-using Galmevo.Utils.Math;
 using Rebex.IO.Compression;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ namespace Galmevo.SPCommon.MergeZone
   using Galmevo.SPCommon.Properties;
   using System.Xml.Linq;
   using Adapa.Utils;
-  using GalmevoUtils;
   using Galmevo.Utils;
   using static Galmevo.EVLibrary.BaseLayer;
   using DevExpress.XtraEditors;

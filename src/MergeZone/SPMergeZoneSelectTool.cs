@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Galmevo.EVLibrary;
 using DevExpress.XtraBars;
-using GalmevoUtils;
 using Galmevo.Utils;
 
 namespace Galmevo.SPCommon.MergeZone

@@ -1,6 +1,6 @@
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Preview;
-using Galmevo.CommonDesign.BlastContext;
+using Galmevo.CommonDesign;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon.Classes;
 using Galmevo.SPCommon.Properties;

@@ -7,7 +7,6 @@ using Galmevo.Utils;
 using System.Collections.Generic;
 using System.Xml;
 using MonteCarloLib;
-using Galmevo.Utils.BlueBlisWebService;
 
 namespace Galmevo.SPCommon.Vibration
 {

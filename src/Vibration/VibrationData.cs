@@ -11,7 +11,6 @@ using Adapa.Utils;
 using Adapa.Utils.IO;
 using Adapa.WinForms;
 
-using Galmevo.Utils.BlueBlisWebService;
 using Galmevo.SPCommon.Properties;
 
 namespace Galmevo.SPCommon.Vibration

@@ -111,9 +111,9 @@ namespace Galmevo.SPCommon.ViewObjects
 
             // The vertical line crosses the circle from 1.4 to -1.2 radii. The two short side
             // ticks run from 1.0 to 1.2 radii each side.
-            ab<double, double, double, double> line1 = new ab<double, double, double, double>(0, 1.4, 0, -1.2);
-            ab<double, double, double, double> line2 = new ab<double, double, double, double>(-1.2, 0, -1, 0);
-            ab<double, double, double, double> line3 = new ab<double, double, double, double>(1, 0, 1.2, 0);
+            var line1 = new { x1 = 0.0, y1 = 1.4, x2 = 0.0, y2 = -1.2 };
+            var line2 = new { x1 = -1.2, y1 = 0.0, x2 = -1.0, y2 = 0.0 };
+            var line3 = new { x1 = 1.0, y1 = 0.0, x2 = 1.2, y2 = 0.0 };
 
             GL.Begin(PrimitiveType.Lines);
             {

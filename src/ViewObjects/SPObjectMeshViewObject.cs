@@ -1,6 +1,5 @@
 using Galmevo.EVLibrary;
 using Galmevo.EVLibrary.Classes;
-using Galmevo.EVLibrary.ViewObjects;
 
 namespace Galmevo.SPCommon.ViewObjects
 {

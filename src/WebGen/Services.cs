@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Galmevo.CommonDesign;
 using Galmevo.SPCommon.Classes;
-using Galmevo.SPCommon.Extensions;
 using Galmevo.SPCommon.Properties;
-using Galmevo.SPCommon.Services;
 
 using Galmevo.Utils;
 using System.Security.Cryptography;
-using Galmevo.PlanLob;
-using Galmevo.CommonDesign.DataManagers;
-using Galmevo.DesignAdjustmentLogic.Results;
 using Newtonsoft.Json;
 using System.Text;
 using System.ComponentModel.DataAnnotations;

@@ -15,13 +15,13 @@ namespace Adapa.Utils
 		}
 
 		/// <summary>A new list holding a deep copy of each item (null gives null).</summary>
-		public static List<T> DeepCloneList<T>(List<T> source)
+		public static List<T> DeepCloneList<T>(this List<T> source)
 		{
 			return source?.Select(DeepClone).ToList();
 		}
 
 		/// <summary>Replaces the destination's items with deep copies of the source's items.</summary>
-		public static void DeepCopyList<T>(List<T> destination, List<T> source)
+		public static void DeepCopyList<T>(this List<T> destination, List<T> source)
 		{
 			destination.Clear();
 			if (source != null)

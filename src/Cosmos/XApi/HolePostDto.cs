@@ -1,6 +1,6 @@
 using Cosmos.Holes.Contracts.Post;
 using Galmevo.CommonDesign;
-using Galmevo.CommonDesign.BlastContext;
+using static Galmevo.CommonDesign.BlastContext;
 using Galmevo.EVLibrary;
 using Galmevo.SPCommon;
 using Galmevo.Utils;

@@ -217,8 +217,13 @@ namespace DevExpress.XtraPrinting
 	{
 	}
 
-	public class PrintingSystem : Component, IPrintingSystem
+	public class PrintingSystem : Component, IPrintingSystem, ISupportInitialize
 	{
+		// Designer code brackets its set-up with these; the pages are built on demand, so nothing waits for EndInit.
+		public void BeginInit() { }
+
+		public void EndInit() { }
+
 		private readonly List<Brick> _Bricks = new List<Brick>();
 		private readonly List<float> _Breaks = new List<float>();
 		private PrintPreviewFormEx _PreviewForm;
