@@ -30,9 +30,9 @@ namespace Galmevo.SPCommon.Example
 			{
 				view.ZoomAll();
 				view.InvalidateView();
-				var analytics = new frmAnalyticsView { DataOwner = blast, StartPosition = FormStartPosition.Manual };
-				analytics.Location = new Point(main.Right, main.Top);
+				var analytics = new frmAnalyticsView { DataOwner = blast, _ParentWindow = view, StartPosition = FormStartPosition.Manual };
 				analytics.Show(main);
+				analytics.Location = new Point(main.Right, main.Top);
 			};
 			Application.Run(main);
 		}

@@ -212,28 +212,8 @@ namespace Galmevo.SPCommon
 			return new BaseScalePrintManager(ps, dataOwner, viewport, afterBrickPaint, reportTitle);
 		}
 
-		/// <summary>The hole as an IREDES drill-plan hole: named by its place in the node list, collar and toe in the asked order.</summary>
-		public virtual DRHoleType HoleToIredesHole(BaseHole aHole, DocumentVersion version, ExportCoordinateSystem exportCoordinateSystem = ExportCoordinateSystem.YXZ)
-		{
-			DRHoleType iredesHole = new DRHoleType();
-			int index = _Nodes.IndexOf(aHole);
-			iredesHole._HoleName = new IRTextShort(index.ToString());
-			iredesHole._HoleID = new DRHoleID(index.ToString());
-			if (exportCoordinateSystem == ExportCoordinateSystem.YXZ)
-			{
-				iredesHole._StartPoint.AssignValues(aHole.Coords.Y, aHole.Coords.X, aHole.Coords.Z);
-				iredesHole._EndPoint.AssignValues(aHole.ToePt.Y, aHole.ToePt.X, aHole.ToePt.Z);
-			}
-			else
-			{
-				iredesHole._StartPoint.AssignValues(aHole.Coords.X, aHole.Coords.Y, aHole.Coords.Z);
-				iredesHole._EndPoint.AssignValues(aHole.ToePt.X, aHole.ToePt.Y, aHole.ToePt.Z);
-			}
-			iredesHole._DrillBitDia = new DrillBitDia(aHole.Diameter);
-			iredesHole._TypeOfHole = TypeOfHole.Others;
-			iredesHole._DrillBitType = DrBitType.Others;
-			return iredesHole;
-		}
+		/// <summary>The hole as an IREDES drill-plan hole, collar and toe in the asked order.</summary>
+		public abstract DRHoleType HoleToIredesHole(BaseHole aHole, DocumentVersion version, ExportCoordinateSystem exportCoordinateSystem = ExportCoordinateSystem.YXZ);
 
 		#endregion
 	}

@@ -83,10 +83,9 @@ namespace Galmevo.SPCommon
                         if (hole.DesignMode != DesignModeType.DesignModeNormal)
                             continue;
 
-                        // The identity reset is applied to the source hole, not to dupEntity, so
-                        // the original takes the new Guid and loses its CosmosGuid.
-                        hole.Guid = Guid.NewGuid();
-                        hole.CosmosGuid = null;
+                        // The copy is a new hole: it takes a new Guid and no CosmosGuid.
+                        ((SPHole)dupEntity).Guid = Guid.NewGuid();
+                        ((SPHole)dupEntity).CosmosGuid = null;
                     }
                     AddEntity(dupEntity, false);
                     dupEntity.Move(offset, -1);
@@ -263,8 +262,8 @@ namespace Galmevo.SPCommon
 
             //Expands polygon using polygon clipper offset function
             List<List<T3DVector>> outerPolys = Galmevo.EVLibrary.Clipper.ClipperInterface.Offset(newLine.CoordsList, true, distance, false);
-            //There should only be an Outer Polygon
-            if (outerPolys.Count != 1) return;
+            //There should only be an Outer Polygon; otherwise nothing changes
+            if (outerPolys.Count != 1) { UndoManager.AbortTransaction(); return; }
             List<T3DVector> newPoly = outerPolys[0];
             //Sets the elevations of the new points
             ExpandPolygon_FixElevations(newLine.CoordsList, newPoly, expansionType == 0);
@@ -378,7 +377,7 @@ namespace Galmevo.SPCommon
             {
                 point.AssignValues(circle.Coords.X + circle.Radius * Math.Cos(angle),
                     circle.Coords.Y + circle.Radius * Math.Sin(angle),
-                    0);
+                    circle.Coords.Z);
                 BaseHole hole = MakeHoleAtPoint(point, holeData);
                 // The bearing is measured from north and clockwise, while the angle is measured
                 // from X and anticlockwise, hence π/2 minus the angle.
@@ -583,10 +582,10 @@ namespace Galmevo.SPCommon
             }
             if (useEntire)
             {
-                // This only applies to open lines; lastPoint is still null when no hole was placed
+                // This only applies to open lines; the end gets a hole too when no hole was placed
                 // in the loop. The 0.1 gap test stops a second hole being stacked on the end point
                 // when the spacing already landed on it.
-                if (line.PolylineType == PolylineClassType.Line && EVGeometricAlgor.Distance3D(lastPoint, tmpLine.CoordsList[tmpLine.CoordsList.Count - 1]) > 0.1)
+                if (line.PolylineType == PolylineClassType.Line && (lastPoint == null || EVGeometricAlgor.Distance3D(lastPoint, tmpLine.CoordsList[tmpLine.CoordsList.Count - 1]) > 0.1))
                 {
                     BaseHole newHole = MakeHoleAtPoint(tmpLine.FindPointAlong(tmpLine.LineLength(), out bearing), holeData);
                     newHole.DesignBearing = 2 * Math.PI - bearing;

@@ -234,6 +234,19 @@ namespace Galmevo.SPCommon
 
 		#region Report data
 
+		/// <summary>A change of the blast also drops the report sources and rows built from it, so the next report builds them afresh.</summary>
+		public override void Invalidate(int invalidation)
+		{
+			foreach (BaseNode node in Nodes)
+				node.ReportData = null;
+			foreach (BaseDesignLine line in _Rows.Cast<BaseDesignLine>().Concat(_Baselines))
+				line.ReportData = null;
+			_DeckLoadingData = _ConsumptionData = _DesignDataData = _EnvSummaryData = _BlastSummaryData = _InterceptData = _BoretrackData =
+				_BoretrackSummaryData = _SurveySummaryData = _DipHistoryData = _DipHistogramData = _AsLoadedData = _ReportImages =
+				_HoleProximity = _HoleMeasurementsData = _ActualInitiatorsData = _BlastFragmentation = null;
+			base.Invalidate(invalidation);
+		}
+
 		private IEnumerable<SPHole> ReportHoles(bool selectedOnly)
 		{
 			List<SPHole> holes = GetHoleList(selectedOnly);

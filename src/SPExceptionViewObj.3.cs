@@ -229,10 +229,10 @@ namespace Galmevo.SPCommon
 					string warm = UnitsMgr.DisplayStrWithUnits(settings.DipTemperatureWarm, UnitType.Temperature, "f0");
 					string hot = UnitsMgr.DisplayStrWithUnits(settings.DipTemperatureHot, UnitType.Temperature, "f0");
 					string extreme = UnitsMgr.DisplayStrWithUnits(settings.DipTemperatureExtreme, UnitType.Temperature, "f0");
-					entries.Add(Tuple.Create(scale[0], "< " + warm));
-					entries.Add(Tuple.Create(scale[1], warm + " - " + hot));
-					entries.Add(Tuple.Create(scale[2], hot + " - " + extreme));
-					entries.Add(Tuple.Create(scale[3], ">= " + extreme));
+					entries.Add(Tuple.Create(settings.DipTemperatureColdColor, "< " + warm));
+					entries.Add(Tuple.Create(settings.DipTemperatureWarmColor, warm + " - " + hot));
+					entries.Add(Tuple.Create(settings.DipTemperatureHotColor, hot + " - " + extreme));
+					entries.Add(Tuple.Create(settings.DipTemperatureExtremeColor, ">= " + extreme));
 					break;
 				case SPHoleException.DrillingAccuracy:
 					// Hole exception 1 is within tolerance, 2 short of it, 3 past it, 4 without a length.

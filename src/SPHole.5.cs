@@ -660,8 +660,7 @@ namespace Galmevo.SPCommon
 
             // If last deck is backfill - just set length
             HoleLoadingDeck d;
-            // This reads the last deck, so the loading has to have at least one deck.
-            if (Loading.Decks[Loading.NumDecks - 1].IsStemming && Loading.Decks[Loading.NumDecks - 1].DeckType == HoleDeckType.Stemming)
+            if (Loading.NumDecks > 0 && Loading.Decks[Loading.NumDecks - 1].IsStemming && Loading.Decks[Loading.NumDecks - 1].DeckType == HoleDeckType.Stemming)
             {
                 d = Loading.Decks[Loading.NumDecks - 1];
                 d.Length = alen;

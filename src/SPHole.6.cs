@@ -150,6 +150,15 @@ namespace Galmevo.SPCommon
 			return Color.White;
 		}
 
+		/// <summary>The temperature bands (1 cold to 4 extreme) take the colours chosen in the blast's settings; other checks the BlastIQ scale.</summary>
+		public override Color ExceptionColour(int mode)
+		{
+			SPUserSettings s = (Owner as SPBlast)?.UserSettings;
+			if (mode != (int)SPHoleException.TemperatureAll || s == null || _HoleException < 1 || _HoleException > 4)
+				return base.ExceptionColour(mode);
+			return new[] { s.DipTemperatureColdColor, s.DipTemperatureWarmColor, s.DipTemperatureHotColor, s.DipTemperatureExtremeColor }[_HoleException - 1];
+		}
+
 		#endregion
 
 		#region Labels

@@ -49,13 +49,10 @@ namespace Galmevo.SPCommon.Forms
 		{
 			if (_DataOwner == null)
 				return;
-			if (_ExceptionType == SPHoleException.LoadingAccuracy)
-				_DataOwner.ExceptionLoadingDeckIndex = _SelectedDeck;
-			else if (_ExceptionType == SPHoleException.LoadingAccuracyMass)
-				_DataOwner.ExceptionLoadingDeckIndex = _SelectedCharge;
-			int subMode = GetSubMode();
-			foreach (SPHole hole in _DataOwner.Holes().OfType<SPHole>())
-				hole.SetHoleException((int)_ExceptionType, subMode);
+			// The blast also lists the drill-to surfaces the drill-to check's legend names.
+			int deck = _ExceptionType == SPHoleException.LoadingAccuracy ? _SelectedDeck
+				: _ExceptionType == SPHoleException.LoadingAccuracyMass ? _SelectedCharge : _DataOwner.ExceptionLoadingDeckIndex;
+			_DataOwner.SetHoleExceptions(_ExceptionType, deck, GetSubMode());
 		}
 
 		/// <summary>Redraws the window at once (the labels and legend follow the new exceptions).</summary>

@@ -102,14 +102,19 @@ namespace Galmevo.SPCommon.Classes
 			v.Edited = true;
 		}
 
-		/// <summary>Values read from the service; they replace the deck's and are not sent back.</summary>
-		public void SetDeckCosmosValues(int deck, string rid, double? horizon, double? quantity, double? weight)
+		/// <summary>
+		/// Values read from the service; they replace the deck's and are not sent back. amount is the
+		/// service's Weight measurement (the item count of a packaged product, else the mass) and
+		/// stemming its Stemming measurement (the mass of a stemming deck).
+		/// </summary>
+		public void SetDeckCosmosValues(int deck, string rid, double? horizon, double? amount, double? stemming)
 		{
 			DeckValues v = _Decks[deck];
+			bool packaged = Product(rid)?.Packaged ?? false;
 			v.RID = rid;
 			v.Horizon = horizon;
-			v.Quantity = quantity;
-			v.Weight = weight;
+			v.Quantity = packaged ? amount : null;
+			v.Weight = packaged ? null : amount ?? stemming;
 			v.Edited = false;
 			v.FromCosmos = true;
 		}

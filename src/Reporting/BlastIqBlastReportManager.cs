@@ -61,7 +61,7 @@ namespace Galmevo.SPCommon.Reporting
         private readonly Cosmos.SiteConfig.Contracts.Get.PlanTagSiteConfig _TagSiteConfig;
         private readonly DateTime? _DateFired;
         private readonly ReportElements _ReportElements;
-        private readonly PageSettings _PageSettings;
+        private readonly ReportPageSettings _PageSettings;
         private readonly PaperKind _PaperKind;
         private readonly bool _ShowNorth;
         private SizeF _DrawSize;

@@ -31,7 +31,7 @@ namespace Galmevo.SPCommon.Reporting {
 
     private readonly Image _PlanImage;
     private readonly Image _FrontRowImage;
-    private readonly System.Drawing.Printing.PageSettings _PageSettings;
+    private readonly ReportPageSettings _PageSettings;
     private readonly System.Drawing.Printing.PaperKind _PaperKind;
     private readonly SPBlast _Blast;
 

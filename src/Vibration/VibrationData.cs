@@ -615,10 +615,11 @@ namespace Galmevo.SPCommon.Vibration
             string prevTime = aTime[0];
 
             // Only adjacent slots among those first ten data lines are compared for repeated time
-            // strings. The comparison is textual, so "0.0" and "0" do not match.
+            // strings; empty slots (short files, short lines) are skipped. The comparison is
+            // textual, so "0.0" and "0" do not match.
             for (int nt = 1; nt < aTime.Length; nt++)
             {
-                if (aTime[nt] == prevTime)
+                if (aTime[nt] != null && aTime[nt] == prevTime)
                 {
                     error = StrResources.stSeedDuplicateTime;
                     return (false);

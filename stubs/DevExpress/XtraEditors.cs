@@ -273,6 +273,8 @@ namespace DevExpress.XtraEditors
 	{
 		int _SelectedIndex = -1;
 		bool _Building;
+		/// <summary>An EditValue no item holds yet (set before the items are added); it is selected once an item holds it.</summary>
+		object _PendingValue;
 
 		public RadioGroup() : this(new RepositoryItemRadioGroup()) { }
 		public RadioGroup(RepositoryItemRadioGroup properties)
@@ -292,6 +294,7 @@ namespace DevExpress.XtraEditors
 			set
 			{
 				if (value < -1 || value >= Properties.Items.Count) value = -1;
+				_PendingValue = null;
 				if (value == _SelectedIndex) return;
 				_SelectedIndex = value;
 				_Building = true;
@@ -312,12 +315,15 @@ namespace DevExpress.XtraEditors
 				for (int i = 0; i < Properties.Items.Count; i++)
 					if (Equals(Properties.Items[i].Value, value)) { idx = i; break; }
 				SelectedIndex = idx;
+				if (idx < 0) _PendingValue = value;
 			}
 		}
 
 		void Build()
 		{
 			Properties.Appearance.ApplyTo(this);
+			if (_SelectedIndex < 0 && _PendingValue != null)
+				EditValue = _PendingValue;
 			if (Controls.Count == Properties.Items.Count)
 			{
 				for (int i = 0; i < Controls.Count; i++)

@@ -52,7 +52,11 @@ namespace Galmevo.CommonDesign
 			}
 		}
 
-		/// <summary>Loaded length (m). Setting it lengthens or shortens the main charge to fit, cutting from the toe when that is not enough.</summary>
+		/// <summary>
+		/// Loaded length (m). Setting it lengthens or shortens the main charge to fit, cutting from the
+		/// toe when that is not enough; a loading edited by hand is only shortened (the rest of a longer
+		/// hole stays unloaded, for backfill).
+		/// </summary>
 		public double Length
 		{
 			get { return _Decks.Count > 0 ? _Decks.Sum(x => x.Length) : _Length; }
@@ -163,7 +167,7 @@ namespace Galmevo.CommonDesign
 			}
 			UpdatePositions();
 			double diff = length - _Length;
-			if (Math.Abs(diff) < 1e-9)
+			if (Math.Abs(diff) < 1e-9 || (diff > 0 && ManuallyEditted))
 				return;
 			// Points keep their place in their deck, measured up from the deck's bottom.
 			var offsets = _InitPoints.Select(x => x.DeckInx >= 0 ? _Decks[x.DeckInx].DeckEnd - x.Depth : 0.0).ToList();

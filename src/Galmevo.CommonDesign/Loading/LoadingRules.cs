@@ -8,6 +8,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Adapa.Utils.IO;
 using Adapa.WinForms;
+using Galmevo.RMLibrary;
 
 namespace Galmevo.CommonDesign
 {
@@ -71,6 +72,8 @@ namespace Galmevo.CommonDesign
 			{
 				List<InitiationPoint> keep = applyInit ? null : loading.InitPoints.ToList();
 				loading.AssignTemplate(template, hole, 0.001);
+				if (hole.UseBackfill && hole.DesignLength.HasValue && loading.NumDecks > 0)
+					AddBackfill(loading, hole.Length - hole.DesignLength.Value);
 				loading.TemplateName = name;
 				loading.LoadingType = HoleLoadingType.ltRules;
 				loading.NonCosmosRuleApplied = true;
@@ -88,7 +91,22 @@ namespace Galmevo.CommonDesign
 			return loadingApplied || initApplied;
 		}
 
-		/// <summary>Gives each charge that has no initiation point a copy of the template's first point, as far up from the charge's bottom.</summary>
+		/// <summary>The hole was drilled deeper than designed: the loading keeps the design length and the rest is backfilled at the toe.</summary>
+		private static void AddBackfill(HoleLoading loading, double backfill)
+		{
+			loading.Length -= backfill;
+			HoleLoadingDeck deck = loading.AddDeck(loading.NumDecks, HoleDeckType.Stemming);
+			ExplResource product = LoadingResources.Explosive(BlastContext.Context?.BaseDesignData?.BackfillRID);
+			if (product != null)
+				deck.Explosive = product;
+			deck.Length = backfill;
+			loading.UpdatePositions();
+		}
+
+		/// <summary>
+		/// Gives each charge that has no initiation point a copy of the template's first point, as far
+		/// up from the charge's bottom. True when the loading has charges and every one is initiated.
+		/// </summary>
 		private static bool PlaceInitPoints(HoleLoading loading, HoleLoading template)
 		{
 			InitiationPoint model = template.InitPoints.FirstOrDefault(x => x.Selector != null);
@@ -109,7 +127,8 @@ namespace Galmevo.CommonDesign
 				changed = true;
 			}
 			loading.NonCosmosInitiatorRuleApplied |= changed;
-			return changed;
+			ChargeInfo[] charges = loading.GetCharges(null);
+			return charges.Length > 0 && charges.All(x => x.FiringPoint != null);
 		}
 
 		#region IModuleAppSettings

@@ -170,7 +170,8 @@ namespace Galmevo.CommonDesign
 					bool inCharge = inits[i].Depth >= c.StartDepth - 0.001 && inits[i].Depth <= c.EndDepth + 0.001;
 					if ( ownPoint ? !inCharge : !ReferenceEquals( inits[i], c.FiringPoint ) )
 						continue;
-					if ( absMean[i] < best )
+					// With no surface time yet, the charge still takes its first point for the in-hole delay.
+					if ( absMean[i] < best || bestIndex < 0 )
 					{
 						best = absMean[i];
 						bestNom = absNominal[i];
@@ -286,19 +287,25 @@ namespace Galmevo.CommonDesign
 				.Select( ip => new KeyValuePair<double, double>( ip.Depth, ip.ProgramTime ) ).ToList();
 		}
 
-		/// <summary>Gives the electronic detonators back the saved times, each the time saved nearest its depth.</summary>
+		/// <summary>Gives the electronic detonators back the saved times: closest pairs first, each time to the point nearest the depth it was saved at.</summary>
 		public void RestoreInitiatorTimes()
 		{
 			if ( _SavedInitiatorTimes.Count == 0 )
 				return;
-			var left = new List<KeyValuePair<double, double>>( _SavedInitiatorTimes );
-			foreach ( InitiationPoint ip in _Loading.InitPoints.Where( x => x.Selector != null && x.Selector.IsEBS() ).OrderBy( x => x.Depth ) )
+			var points = _Loading.InitPoints.Where( x => x.Selector != null && x.Selector.IsEBS() ).ToList();
+			var pairs = from s in Enumerable.Range( 0, _SavedInitiatorTimes.Count )
+						from p in Enumerable.Range( 0, points.Count )
+						orderby Math.Abs( _SavedInitiatorTimes[s].Key - points[p].Depth )
+						select new { s, p };
+			var usedSaved = new HashSet<int>();
+			var usedPoints = new HashSet<int>();
+			foreach ( var pair in pairs.ToList() )
 			{
-				if ( left.Count == 0 )
-					break;
-				var best = left.OrderBy( kv => Math.Abs( kv.Key - ip.Depth ) ).First();
-				ip.ProgramTime = best.Value;
-				left.Remove( best );
+				if ( usedSaved.Contains( pair.s ) || usedPoints.Contains( pair.p ) )
+					continue;
+				points[pair.p].ProgramTime = _SavedInitiatorTimes[pair.s].Value;
+				usedSaved.Add( pair.s );
+				usedPoints.Add( pair.p );
 			}
 		}
 
@@ -307,12 +314,13 @@ namespace Galmevo.CommonDesign
 			_SavedInitiatorTimes.Clear();
 		}
 
-		/// <summary>Times the electronic detonators with no time from the hole's program time.</summary>
+		/// <summary>Times the electronic detonators with no time from the hole's program time, then the charges.</summary>
 		public void SetUnassignedTimes()
 		{
-			if ( _ProgramTime == ISResource.EBS_UNDEF_TIME || !_Loading.ContainsEBS() )
-				return;
-			_Loading.SetEBSTimes( _ProgramTime, true, 0.0, 0.0 );
+			if ( _ProgramTime != ISResource.EBS_UNDEF_TIME && _Loading.ContainsEBS() )
+				_Loading.SetEBSTimes( _ProgramTime, true, 0.0, 0.0 );
+			// The charges and initiation points are timed again from the times now set.
+			CalcInholeTiming();
 		}
 
 		/// <summary>The first electronic detonator (after the given one) that has no programmed time, or null.</summary>

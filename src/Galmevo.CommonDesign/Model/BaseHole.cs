@@ -502,11 +502,11 @@ namespace Galmevo.CommonDesign
 		public HoleLoading LoadingTemplate
 		{
 			get { return _LoadingTemplate; }
-			set { _LoadingTemplate = value ?? new HoleLoading(); }
+			set { _LoadingTemplate = value != null ? (HoleLoading)value.Clone() : new HoleLoading(); }
 		}
 
-		/// <summary>The loading in the hole: the actual loading when entered, else the design loading.</summary>
-		public HoleLoading FinalLoading => ( _ActualLoading != null && !_ActualLoading.IsEmpty ) ? _ActualLoading : _Loading;
+		/// <summary>The final design loading (after the updates), the one the actual loading is checked against.</summary>
+		public HoleLoading FinalLoading => _Loading;
 
 		public virtual HoleLoading DesignLoading => _Loading;
 
@@ -682,10 +682,10 @@ namespace Galmevo.CommonDesign
 			CalcInholeTiming();
 		}
 
-		/// <summary>Called after the loading rules were applied: the template is updated from the loading.</summary>
+		/// <summary>Called after the loading rules were applied: the charges are timed again and the hole redrawn (the template is kept).</summary>
 		public virtual void RuleApplied()
 		{
-			_LoadingTemplate.AssignData( _Loading );
+			CalcInholeTiming();
 			InvalidateDisplay();
 		}
 
@@ -730,7 +730,7 @@ namespace Galmevo.CommonDesign
 		};
 
 		/// <summary>Colour of the hole's exception value in a view mode (exception values index the BlastIQ scale).</summary>
-		public Color ExceptionColour( int mode )
+		public virtual Color ExceptionColour( int mode )
 		{
 			if ( _HoleException <= 0 )
 				return Color.White;

@@ -217,6 +217,24 @@ namespace Galmevo.CommonDesign
 			return res;
 		}
 
+		private int _UndoRowIndex = -1;
+
+		/// <summary>Undo of an add: the row also leaves its baseline (it keeps its baseline and place for a redo).</summary>
+		public override void UndoRemove()
+		{
+			_UndoRowIndex = _Baseline?.Rows.IndexOf( this ) ?? -1;
+			_Baseline?.Rows.Remove( this );
+			base.UndoRemove();
+		}
+
+		/// <summary>Undo of a delete: the row goes back into its baseline, at its old place when known.</summary>
+		public override void UndoRestore()
+		{
+			base.UndoRestore();
+			if ( _Baseline != null && !_Baseline.Rows.Contains( this ) )
+				_Baseline.Rows.Insert( _UndoRowIndex < 0 ? _Baseline.Rows.Count : Math.Min( _UndoRowIndex, _Baseline.Rows.Count ), this );
+		}
+
 		public override void ReadXml( XmlReader reader )
 		{
 			XmlExtendedReader rdr = reader as XmlExtendedReader;
@@ -225,6 +243,8 @@ namespace Galmevo.CommonDesign
 			_HoleGuids.Clear();
 			rdr.ReadList( "Holes", _HoleGuids );
 			_BaselineGuid = rdr.ReadGuid( "Baseline" );
+			// The blast reads its nodes before its rows, so the row takes its holes back here.
+			LinkLoaded();
 		}
 
 		public override void WriteXml( XmlWriter writer )
@@ -243,6 +263,20 @@ namespace Galmevo.CommonDesign
 		public override void AfterLoad()
 		{
 			base.AfterLoad();
+			// A copy from another owner (a merge) takes this owner's holes and baseline of the same Guids.
+			if ( _Owner != null && ( _Holes.Any( h => h.Owner != _Owner ) || ( _Baseline != null && _Baseline.Owner != _Owner ) ) )
+			{
+				_HoleGuids.AddRange( _Holes.Select( h => h.Guid ) );
+				_Holes.Clear();
+				_BaselineGuid = _Baseline?.Guid ?? Guid.Empty;
+				_Baseline = null;
+			}
+			LinkLoaded();
+		}
+
+		/// <summary>Links the holes read from a file that the owner holds, and the baseline once the owner holds it.</summary>
+		private void LinkLoaded()
+		{
 			if ( _Owner == null )
 				return;
 			if ( _HoleGuids.Count > 0 )
@@ -253,12 +287,16 @@ namespace Galmevo.CommonDesign
 						AddHole( n );
 				_HoleGuids.Clear();
 			}
-			if ( _BaselineGuid != Guid.Empty )
-			{
-				BaseBaseline bl = _Owner.Entities().OfType<BaseBaseline>().FirstOrDefault( b => b.Guid == _BaselineGuid );
-				bl?.AddRow( this );
-				_BaselineGuid = Guid.Empty;
-			}
+			LinkBaseline( _Owner.Entities().OfType<BaseBaseline>().FirstOrDefault( b => b.Guid == _BaselineGuid ) );
+		}
+
+		/// <summary>Joins the baseline when it is the one the row was saved with.</summary>
+		internal void LinkBaseline( BaseBaseline bl )
+		{
+			if ( bl == null || _BaselineGuid == Guid.Empty || bl.Guid != _BaselineGuid )
+				return;
+			bl.AddRow( this );
+			_BaselineGuid = Guid.Empty;
 		}
 	}
 
@@ -311,6 +349,10 @@ namespace Galmevo.CommonDesign
 			Guid g = rdr.ReadGuid( "Guid" );
 			if ( g != Guid.Empty )
 				_Guid = g;
+			// The blast reads its rows before its baselines, so the baseline takes its rows back here.
+			if ( _Owner != null )
+				foreach ( BaseRow row in _Owner.Entities().OfType<BaseRow>().ToList() )
+					row.LinkBaseline( this );
 		}
 
 		public override void WriteXml( XmlWriter writer )

@@ -130,6 +130,21 @@ namespace Galmevo.CommonDesign
 			base.Unlink();
 		}
 
+		/// <summary>Undo of an add: the tie also leaves its nodes' tie lists (it keeps its nodes for a redo).</summary>
+		public override void UndoRemove()
+		{
+			_Node1?.ForwardTies.Remove( this );
+			_Node2?.BackwardTies.Remove( this );
+			base.UndoRemove();
+		}
+
+		/// <summary>Undo of a delete: the tie goes back into its nodes' tie lists.</summary>
+		public override void UndoRestore()
+		{
+			base.UndoRestore();
+			Connect( _Node1, _Node2 );
+		}
+
 		public override void AssignData( object anObj, UndoManager.AssignDataType assignType )
 		{
 			base.AssignData( anObj, assignType );
@@ -155,17 +170,18 @@ namespace Galmevo.CommonDesign
 
 		private Guid _Node1Guid, _Node2Guid;
 
-		/// <summary>Reconnects the nodes read from a file (saved by their Guid).</summary>
+		/// <summary>Reconnects the nodes read from a file (saved by their Guid), or those of a copy, to the owner's nodes of the same Guid.</summary>
 		public override void AfterLoad()
 		{
 			base.AfterLoad();
-			if ( _Owner == null || ( _Node1Guid == Guid.Empty && _Node2Guid == Guid.Empty ) )
+			Guid g1 = _Node1Guid != Guid.Empty ? _Node1Guid : _Node1?.Guid ?? Guid.Empty, g2 = _Node2Guid != Guid.Empty ? _Node2Guid : _Node2?.Guid ?? Guid.Empty;
+			if ( _Owner == null || ( g1 == Guid.Empty && g2 == Guid.Empty ) )
 				return;
 			BaseNode n1 = null, n2 = null;
 			foreach ( BaseNode n in _Owner.Entities().OfType<BaseNode>() )
 			{
-				if ( n.Guid == _Node1Guid ) n1 = n;
-				if ( n.Guid == _Node2Guid ) n2 = n;
+				if ( n.Guid == g1 ) n1 = n;
+				if ( n.Guid == g2 ) n2 = n;
 			}
 			Connect( n1, n2 );
 		}
@@ -224,11 +240,10 @@ namespace Galmevo.CommonDesign
 			base.Unlink();
 		}
 
+		/// <summary>The node it fires; the start point only while it is unlinked (the start is often never set).</summary>
 		public override IEnumerable<T3DVector> GetExtentPoints()
 		{
-			yield return _StartCoords;
-			if ( _Node != null )
-				yield return _Node.Coords;
+			yield return _Node != null ? _Node.Coords : _StartCoords;
 		}
 
 		public override void Move( T3DVector offset, int grip )
@@ -243,6 +258,22 @@ namespace Galmevo.CommonDesign
 			if ( _Node != null && _Node.Leadin == this )
 				_Node.Leadin = null;
 			return res;
+		}
+
+		/// <summary>Undo of an add: the node loses the lead-in (which keeps its node for a redo).</summary>
+		public override void UndoRemove()
+		{
+			if ( _Node != null && _Node.Leadin == this )
+				_Node.Leadin = null;
+			base.UndoRemove();
+		}
+
+		/// <summary>Undo of a delete: the lead-in fires its node again.</summary>
+		public override void UndoRestore()
+		{
+			base.UndoRestore();
+			if ( _Node != null )
+				_Node.Leadin = this;
 		}
 
 		public override void AssignData( object anObj, UndoManager.AssignDataType assignType )
@@ -267,13 +298,14 @@ namespace Galmevo.CommonDesign
 
 		private Guid _NodeGuid;
 
-		/// <summary>Reattaches the node read from a file (saved by its Guid).</summary>
+		/// <summary>Reattaches the node read from a file (saved by its Guid), or a copy's, to the owner's node of the same Guid.</summary>
 		public override void AfterLoad()
 		{
 			base.AfterLoad();
-			if ( _Owner == null || _NodeGuid == Guid.Empty )
+			Guid g = _NodeGuid != Guid.Empty ? _NodeGuid : _Node?.Guid ?? Guid.Empty;
+			if ( _Owner == null || g == Guid.Empty )
 				return;
-			Link( _Owner.Entities().OfType<BaseNode>().FirstOrDefault( n => n.Guid == _NodeGuid ) );
+			Link( _Owner.Entities().OfType<BaseNode>().FirstOrDefault( n => n.Guid == g ) );
 		}
 
 		public override void WriteXml( XmlWriter writer )

@@ -375,7 +375,7 @@ namespace Galmevo.CommonDesign
 
 	/// <summary>Blast-wide defaults: initiation system, materials, horizons and display choices.</summary>
 	[XSerializable]
-	public class DefaultValues : IXmlSerializable, IModuleAppSettings
+	public class DefaultValues : IXmlSerializable, IModuleAppSettings, Galmevo.Utils.IUndoEntity
 	{
 
 		/// <summary>The settings pages of this module: none (its values are edited in the design dialogs).</summary>
@@ -450,6 +450,38 @@ namespace Galmevo.CommonDesign
 		{
 			return EBSMaxDetsPerLogger( loggerType ) * 9 / 10;
 		}
+
+		#region Undo
+
+		/// <summary>A copy of the values, as undo keeps them.</summary>
+		public object Clone()
+		{
+			var res = (DefaultValues)MemberwiseClone();
+			res.AssignData( this, Galmevo.Utils.UndoManager.AssignDataType.All );
+			return res;
+		}
+
+		public void AssignData( object anObj, Galmevo.Utils.UndoManager.AssignDataType assignType )
+		{
+			var src = anObj as DefaultValues;
+			if ( src == null )
+				throw new ArgumentException( "DefaultValues.AssignData anObj is not a DefaultValues" );
+			EBSBlasterModel = src.EBSBlasterModel;
+			UseColorTies = src.UseColorTies;
+			VisualizeAtCollar = src.VisualizeAtCollar;
+			LoadingChartPrefs = src.LoadingChartPrefs;
+			HorizonIsCoal = (bool[])src.HorizonIsCoal.Clone();
+			HorizonDefinedColours = src.HorizonDefinedColours;
+			MaterialTypes = new List<string>( src.MaterialTypes );
+			InterceptNames = new List<string>( src.InterceptNames );
+		}
+
+		// The blast's defaults are never added or deleted on their own.
+		public void UndoRemove() { }
+
+		public void UndoRestore() { }
+
+		#endregion
 
 		public XmlSchema GetSchema() { return null; }
 

@@ -140,6 +140,7 @@ namespace Galmevo.EVLibrary
 		{
 			_LayerManager.MergeLayers(mergeOwner.LayerManager);
 			_UndoManager.BeginTransaction("Merge");
+			var copies = new List<BaseEntity>();
 			foreach (BaseEntity entity in mergeOwner.Entities().ToList())
 			{
 				BaseEntity copy = (BaseEntity)entity.Clone();
@@ -148,7 +149,11 @@ namespace Galmevo.EVLibrary
 				AddEntity(copy, true);
 				copy.Selected = false;
 				_UndoManager.MarkForAddUndo(copy);
+				copies.Add(copy);
 			}
+			// As after reading a file, copies that refer to others (ties, lead-ins) find theirs here by Guid.
+			foreach (BaseEntity copy in copies)
+				copy.AfterLoad();
 			_UndoManager.CommitTransaction();
 			Invalidate(SPInvalidationSet.INVLD_ALL);
 		}

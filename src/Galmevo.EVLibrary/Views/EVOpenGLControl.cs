@@ -653,10 +653,20 @@ namespace Galmevo.EVLibrary
 			GL.LoadMatrix(ref _ModelView);
 		}
 
+		/// <summary>True while a frame is drawn: the drawing code's own changes (fonts...) must not ask for another frame.</summary>
+		private bool _Rendering;
+
 		/// <summary>
 		/// Draws the whole view into the frame buffer and reads it back into the frame bitmap.
 		/// </summary>
 		private void Render()
+		{
+			_Rendering = true;
+			try { RenderFrame(); }
+			finally { _Rendering = false; }
+		}
+
+		private void RenderFrame()
 		{
 			var objects = FetchViewObjects().Where(Visible).ToList();
 			BeginFrame();
@@ -746,6 +756,8 @@ namespace Galmevo.EVLibrary
 		/// <summary>Marks the picture stale and asks for a repaint.</summary>
 		public void InvalidateView()
 		{
+			if (_Rendering)
+				return;
 			_FrameValid = false;
 			Invalidate();
 		}
@@ -761,12 +773,12 @@ namespace Galmevo.EVLibrary
 			Update();
 		}
 
-		/// <summary>Renders and paints now.</summary>
+		/// <summary>Renders and paints now, straight onto the control (callers' Paint handlers call it, so it must not raise another paint).</summary>
 		public void DoPaint()
 		{
 			Render();
-			Invalidate();
-			Update();
+			using (Graphics g = CreateGraphics())
+				g.DrawImageUnscaled(_Frame, 0, 0);
 		}
 
 		public void InitialiseView()

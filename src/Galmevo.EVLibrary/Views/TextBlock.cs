@@ -62,34 +62,31 @@ namespace Galmevo.EVLibrary
 
 		/// <summary>
 		/// The top left corner of each line relative to the anchor, in a frame with y downward,
-		/// from the line sizes and the size of "A". Normal lines are stacked downward; vertical
-		/// (top to bottom) strings stand side by side as columns, left to right.
+		/// from the line sizes and the size of "A": the lines are stacked downward.
 		/// </summary>
-		private PointF[] Layout(SizeF[] sizes, SizeF a, bool vertical)
+		private PointF[] Layout(SizeF[] sizes, SizeF a)
 		{
 			int n = sizes.Length;
 			var result = new PointF[n];
 			float gap = Math.Min(a.Width, a.Height) / 2;
-			// The line pitch: the line height, or the column width of vertical text.
-			float pitch = vertical ? a.Width : a.Height;
-			float total = n * pitch;
+			float total = n * a.Height;
 			for (int i = 0; i < n; i++)
 			{
-				float across = i * pitch;
+				float across = i * a.Height;
 				float x, y;
 				switch (_Position)
 				{
 					case BlockPosition.Left:
-						x = vertical ? -gap - total + across : -gap - sizes[i].Width;
-						y = vertical ? -sizes[i].Height / 2 : -total / 2 + across;
+						x = -gap - sizes[i].Width;
+						y = -total / 2 + across;
 						break;
 					case BlockPosition.Right:
-						x = vertical ? gap + across : gap;
-						y = vertical ? -sizes[i].Height / 2 : -total / 2 + across;
+						x = gap;
+						y = -total / 2 + across;
 						break;
 					default:
-						x = vertical ? -total / 2 + across : -sizes[i].Width / 2;
-						y = vertical ? -gap - sizes[i].Height : -gap - total + across;
+						x = -sizes[i].Width / 2;
+						y = -gap - total + across;
 						break;
 				}
 				result[i] = new PointF(x, y);
@@ -109,7 +106,7 @@ namespace Galmevo.EVLibrary
 			var sizes = new SizeF[_Items.Count];
 			for (int i = 0; i < sizes.Length; i++)
 				sizes[i] = string.IsNullOrEmpty(_Items[i].Text) ? SizeF.Empty : glControl.MeasureString(_Items[i].Text).Size;
-			PointF[] corners = Layout(sizes, a, glControl._TextPrinterOptions == TextPrinter.TextPrinterOptions.Vertical);
+			PointF[] corners = Layout(sizes, a);
 
 			// The 2D overlay is opened here so that the strings drawn below keep this translation
 			// and rotation (nested overlay calls leave the matrices alone).
@@ -146,7 +143,7 @@ namespace Galmevo.EVLibrary
 			var sizes = new SizeF[_Items.Count];
 			for (int i = 0; i < sizes.Length; i++)
 				sizes[i] = string.IsNullOrEmpty(_Items[i].Text) ? SizeF.Empty : gr.MeasureString(_Items[i].Text, font);
-			PointF[] corners = Layout(sizes, a, false);
+			PointF[] corners = Layout(sizes, a);
 
 			var state = gr.Save();
 			try

@@ -29,7 +29,7 @@ namespace Galmevo.EVLibrary
 		public enum TextPrinterOptions
 		{
 			Default,
-			/// <summary>Draws each string top to bottom.</summary>
+			/// <summary>Asked for by views that want upright text; text is always drawn across (as Default).</summary>
 			Vertical
 		}
 
@@ -41,10 +41,7 @@ namespace Galmevo.EVLibrary
 
 		private StringFormat Format()
 		{
-			var f = new StringFormat(StringFormat.GenericDefault);
-			if (Options == TextPrinterOptions.Vertical)
-				f.FormatFlags |= StringFormatFlags.DirectionVertical;
-			return f;
+			return new StringFormat(StringFormat.GenericDefault);
 		}
 
 		public SizeF Measure(string text, Font font)

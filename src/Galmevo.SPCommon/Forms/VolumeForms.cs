@@ -101,9 +101,21 @@ namespace Galmevo.SPCommon.Forms
 			Text = Properties.StrResources.stVolumeOverviewTool;
 		}
 
+		/// <summary>Lists the volumes when the window opens (it may never be activated) and again whenever it is activated.</summary>
+		protected override void OnShown(System.EventArgs e)
+		{
+			base.OnShown(e);
+			ShowBlast();
+		}
+
 		protected override void OnActivated(System.EventArgs e)
 		{
 			base.OnActivated(e);
+			ShowBlast();
+		}
+
+		private void ShowBlast()
+		{
 			SPBlast blast = BlastContext.Context as SPBlast;
 			if (blast != null)
 				ShowVolumes(blast, blast.Entities().OfType<SPHole>().ToList());

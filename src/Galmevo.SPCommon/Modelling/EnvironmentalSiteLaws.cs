@@ -14,16 +14,6 @@ namespace Galmevo.SPCommon.Vibration
 		public double SiteConstantK { get; set; } = 1140.0;
 		public double SiteExponentB { get; set; } = 1.6;
 
-		/// <summary>Predicted peak particle velocity (mm/s); 0 without charge, infinite at no distance.</summary>
-		public double PeakParticleVelocity(double distance, double chargePerDelay)
-		{
-			if (chargePerDelay <= 0)
-				return 0.0;
-			if (distance <= 0)
-				return double.PositiveInfinity;
-			return SiteConstantK * Math.Pow(distance / Math.Sqrt(chargePerDelay), -SiteExponentB);
-		}
-
 		public object Clone()
 		{
 			return MemberwiseClone();
@@ -40,17 +30,6 @@ namespace Galmevo.SPCommon.Vibration
 	{
 		public double SiteConstantK { get; set; } = 30.0;
 		public double SiteExponentB { get; set; } = 1.45;
-
-		/// <summary>Predicted peak airblast level (dBL); 0 without charge, infinite at no distance.</summary>
-		public double PeakLevel(double distance, double chargePerDelay)
-		{
-			if (chargePerDelay <= 0)
-				return 0.0;
-			if (distance <= 0)
-				return double.PositiveInfinity;
-			double kPa = SiteConstantK * Math.Pow(distance / Math.Pow(chargePerDelay, 1.0 / 3.0), -SiteExponentB);
-			return 20.0 * Math.Log10(kPa * 1000.0 / 20e-6);
-		}
 
 		public object Clone()
 		{

@@ -23,11 +23,11 @@ namespace Galmevo.SPCommon.Reporting
 		public const double WINDOW_MS = 8.0;
 
 		private readonly PrintingSystem _PrintingSystem;
-		private readonly PageSettings _PageSettings;
+		private readonly ReportPageSettings _PageSettings;
 		private readonly SPBlast _Blast;
 		private Size _PlotSize;
 
-		public TimeEnvelopeComponentLink(PrintingSystem ps, PageSettings pageSettings, SPBlast blast)
+		public TimeEnvelopeComponentLink(PrintingSystem ps, ReportPageSettings pageSettings, SPBlast blast)
 		{
 			_PrintingSystem = ps;
 			_PageSettings = pageSettings;

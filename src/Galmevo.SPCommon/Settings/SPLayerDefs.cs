@@ -18,6 +18,12 @@ namespace Galmevo.SPCommon
 		SURFACE_LAYER = 9,
 		POINT_LAYER = 10,
 		ROW_LAYER = 14,
+		/// <summary>Survey data layers (16 to 18, 22 and 23), listed by the survey assessment report.</summary>
+		SURVEY_LINES_LAYER = 16,
+		SURVEY_STATIONS_LAYER = 17,
+		SURVEY_POINTS_LAYER = 18,
+		FACE_LINES_LAYER = 22,
+		FACE_SCAN_LAYER = 23,
 		VIBRATION_BOUNDARY_LAYER = 28,
 		MONITOR_POINT_LAYER = 29,
 		HARNESS_LAYER = 32,
@@ -84,6 +90,11 @@ namespace Galmevo.SPCommon
 			Ensure(mgr, GROUP_SURVEY, CProductLayer.SURFACE_LAYER, "Surfaces", Color.Gray);
 			Ensure(mgr, GROUP_SURVEY, CProductLayer.VIBRATION_BOUNDARY_LAYER, "Vibration boundary", Color.Teal, BaseLayer.LayerLineStyle.Dashed);
 			Ensure(mgr, GROUP_SURVEY, CProductLayer.MONITOR_POINT_LAYER, "Monitor points", Color.Teal);
+			Ensure(mgr, GROUP_SURVEY, CProductLayer.FACE_SCAN_LAYER, "Face scan", Color.SlateGray);
+			Ensure(mgr, GROUP_SURVEY, CProductLayer.FACE_LINES_LAYER, "Face lines", Color.DarkCyan);
+			Ensure(mgr, GROUP_SURVEY, CProductLayer.SURVEY_LINES_LAYER, "Survey lines", Color.DarkGreen);
+			Ensure(mgr, GROUP_SURVEY, CProductLayer.SURVEY_POINTS_LAYER, "Survey points", Color.Olive);
+			Ensure(mgr, GROUP_SURVEY, CProductLayer.SURVEY_STATIONS_LAYER, "Survey stations", Color.Brown);
 			EnsureStrataLayers(mgr, 1, BASE_STRATA_COUNT);
 		}
 

@@ -172,7 +172,7 @@ namespace Galmevo.SPCommon
 	}
 
 	/// <summary>
-	/// A timing or burn line for electronic timing: a polyline with a relief (ms per metre) for
+	/// A timing or burn line for electronic timing: a polyline with a relief (metres per ms, shown in cm/ms) for
 	/// each segment; the advanced burn style also has two arms at angles from its first point.
 	/// </summary>
 	[XSerializable()]
@@ -186,7 +186,7 @@ namespace Galmevo.SPCommon
 		private EBSTimingLineStyle _Style = EBSTimingLineStyle.EBS_TimingLine;
 		private double _Angle1;
 		private double _Angle2;
-		private double _BurdenRelief = 10.0;
+		private double _BurdenRelief = 0.1;
 		private bool _ReverseOrder;
 		private Color _DisplayColor = Color.DarkOrange;
 		private int _FocusedGrip = -1;
@@ -207,10 +207,10 @@ namespace Galmevo.SPCommon
 		/// <summary>Angle (degrees) of the second arm past square to the first segment, on the other side.</summary>
 		public double Angle2 { get { return _Angle2; } set { _Angle2 = value; } }
 
-		/// <summary>Relief (ms per metre) square to the line; the default of each segment's relief.</summary>
+		/// <summary>Relief (metres per ms, 10 ms/m being 0.1) square to the line; the default of each segment's relief.</summary>
 		public double BurdenRelief { get { return _BurdenRelief; } set { _BurdenRelief = value; } }
 
-		/// <summary>Relief of each segment (ms per metre); segments past the list use BurdenRelief.</summary>
+		/// <summary>Relief of each segment (metres per ms); segments past the list use BurdenRelief.</summary>
 		public List<double> Reliefs => _Reliefs;
 
 		/// <summary>The line runs from its last point to its first.</summary>
@@ -241,7 +241,7 @@ namespace Galmevo.SPCommon
 			return v;
 		}
 
-		/// <summary>Relief (ms per metre) of segment i.</summary>
+		/// <summary>Relief (metres per ms) of segment i.</summary>
 		public double GetRelief(int i)
 		{
 			return i >= 0 && i < _Reliefs.Count ? _Reliefs[i] : _BurdenRelief;
@@ -344,7 +344,7 @@ namespace Galmevo.SPCommon
 			_Style = (EBSTimingLineStyle)rdr.ReadInt("Style");
 			_Angle1 = rdr.ReadDouble("Angle1");
 			_Angle2 = rdr.ReadDouble("Angle2");
-			_BurdenRelief = rdr.ReadDouble("BurdenRelief", 10.0);
+			_BurdenRelief = rdr.ReadDouble("BurdenRelief", 0.1);
 			_ReverseOrder = rdr.ReadBool("Reverse");
 			_DisplayColor = Color.FromArgb(rdr.ReadInt("Color", Color.DarkOrange.ToArgb()));
 		}

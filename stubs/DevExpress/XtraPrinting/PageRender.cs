@@ -394,10 +394,25 @@ namespace DevExpress.XtraPrinting
 				_Files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 				foreach (string dir in new[] { "/usr/share/fonts", "/usr/local/share/fonts", Environment.GetFolderPath(Environment.SpecialFolder.Fonts) })
 					if (!string.IsNullOrEmpty(dir) && Directory.Exists(dir))
-						foreach (string f in Directory.GetFiles(dir, "*.ttf", SearchOption.AllDirectories))
-							if (!_Files.ContainsKey(Path.GetFileNameWithoutExtension(f)))
-								_Files[Path.GetFileNameWithoutExtension(f)] = f;
+						Scan(dir, 0);
 				GlobalFontSettings.FontResolver = new SystemFontResolver();
+			}
+		}
+
+		/// <summary>Adds the folder's TrueType files and its subfolders' (a few levels, as links may loop); unreadable folders are skipped.</summary>
+		private static void Scan(string dir, int depth)
+		{
+			try
+			{
+				foreach (string f in Directory.GetFiles(dir, "*.ttf"))
+					if (!_Files.ContainsKey(Path.GetFileNameWithoutExtension(f)))
+						_Files[Path.GetFileNameWithoutExtension(f)] = f;
+				if (depth < 6)
+					foreach (string d in Directory.GetDirectories(dir))
+						Scan(d, depth + 1);
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
 			}
 		}
 

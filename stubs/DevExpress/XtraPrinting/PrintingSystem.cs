@@ -298,6 +298,11 @@ namespace DevExpress.XtraPrinting
 				float end = start + Math.Max(client.Height, 1f);
 				foreach (float b in breaks)
 					if (b > start + EPS && b < end) { end = b; break; }
+				// A brick that would cross the page bottom starts the next page (unless it is the
+				// first thing on the page and taller than it); the earlier end may cut others too.
+				Brick cut;
+				while ((cut = detail.FirstOrDefault(b => b.Rect.Top > start + EPS && b.Rect.Top < end - EPS && b.Rect.Bottom > end + EPS)) != null)
+					end = cut.Rect.Top;
 				Page page = new Page(pageSize, left, client.Width);
 				foreach (Brick b in _Bricks)
 				{
