@@ -328,6 +328,37 @@ namespace Galmevo.SPCommon.Tests
 		});
 
 		[Fact]
+		public void HoleHistoryDialogUpdatesTheHoleFromTheCloudService() => OnUiThread(HoleHistoryUpdate);
+
+		static void HoleHistoryUpdate() => Ui(() =>
+		{
+			using (var server = new DataCosmosServer())
+			{
+				SPBlast blast = MakeBlast();
+				SPHole hole = blast.Holes().OfType<SPHole>().First();
+				var settings = blast.BlastHeader.CosmosSettings = new BlastCosmosSettings { SiteID = Guid.NewGuid(), PlanID = Guid.NewGuid() };
+				var post = new Cosmos.Holes.Contracts.Post.HoleMeasurementPost { HoleName = hole.HoleID, Property = Cosmos.Holes.Contracts.HoleMeasurementProperty.Length, Value = "11.5", DeviceName = "Tablet", TimeOccurred = DateTime.UtcNow };
+				server.Send($"sites/{settings.SiteID}/plans/{settings.PlanID}/measurements", new[] { post });
+				var holes = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(server.Send($"sites/{settings.SiteID}/plans/{settings.PlanID}/holes"), new[] { new { Id = Guid.Empty, Name = "" } });
+				hole.CosmosGuid = holes.Single(h => h.Name == hole.HoleID).Id;
+
+				// The update fetches the hole's measurements from the service and merges them, as one undo step.
+				var dlg = new frmHoleHistoryDlg(hole, blast);
+				dlg.Show();
+				Pump();
+				Press("btnUpdateCosmosHistory", dlg);
+				for (int i = 0; i < 200 && hole.CosmosMeasurements.HoleMeasurements.Count == 0; i++)
+				{
+					Pump();
+					System.Threading.Thread.Sleep(50);
+				}
+				Assert.Equal("11.5", hole.CosmosMeasurements.HoleMeasurements.Single().Value);
+				Assert.True(blast.UndoManager.CanUndo);
+				dlg.Close();
+			}
+		});
+
+		[Fact]
 		public void FragmentationMapShowsTheErrorPageWithoutABaseCaseAndCalculatesWithOne() => OnUiThread(FragmentationMap);
 
 		static void FragmentationMap() => Ui(() =>
