@@ -12,6 +12,7 @@ using Cosmos.PlanMetadata.Contracts.Get;
 using Cosmos.Products.Contracts;
 using Galmevo.SPCosmos.Client;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace Galmevo.SPCosmos.Client
 {
@@ -109,7 +110,7 @@ namespace Galmevo.SPCosmos.Client
 					request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Configuration.AccessToken);
 				request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 				if (body != null)
-					request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+					request.Content = new StringContent(JsonConvert.SerializeObject(body, new StringEnumConverter()), Encoding.UTF8, "application/json");
 				HttpResponseMessage response;
 				try
 				{
@@ -124,7 +125,7 @@ namespace Galmevo.SPCosmos.Client
 					string content = response.Content == null ? null : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 					if (!response.IsSuccessStatusCode)
 						throw new ApiException((int)response.StatusCode, string.Format("{0} {1} failed: {2} {3}", method, uri.AbsolutePath, (int)response.StatusCode, response.ReasonPhrase), content);
-					return string.IsNullOrWhiteSpace(content) ? default(T) : JsonConvert.DeserializeObject<T>(content);
+					return string.IsNullOrWhiteSpace(content) ? default(T) : JsonConvert.DeserializeObject<T>(content, new StringEnumConverter());
 				}
 			}
 		}

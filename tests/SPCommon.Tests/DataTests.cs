@@ -318,7 +318,7 @@ namespace Galmevo.SPCommon.Tests
 				if (body == null)
 					return web.DownloadString(Uri + path);
 				web.Headers[HttpRequestHeader.ContentType] = "application/json";
-				return web.UploadString(Uri + path, JsonConvert.SerializeObject(body));
+				return web.UploadString(Uri + path, JsonConvert.SerializeObject(body, new Newtonsoft.Json.Converters.StringEnumConverter()));
 			}
 		}
 

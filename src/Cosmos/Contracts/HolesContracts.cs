@@ -6,8 +6,7 @@ using Newtonsoft.Json.Converters;
 
 namespace Cosmos.Holes.Contracts
 {
-	/// <summary>Hole properties measured in the field (sent as their names).</summary>
-	[JsonConverter(typeof(StringEnumConverter))]
+	/// <summary>Hole properties measured in the field (sent as their names through a StringEnumConverter).</summary>
 	public enum HoleMeasurementProperty
 	{
 		Length,
@@ -20,7 +19,6 @@ namespace Cosmos.Holes.Contracts
 	}
 
 	/// <summary>Deck properties measured while loading (sent as their names).</summary>
-	[JsonConverter(typeof(StringEnumConverter))]
 	public enum DeckMeasurementProperty
 	{
 		ProductID,
@@ -72,7 +70,7 @@ namespace Cosmos.Holes.Contracts.Get
 	{
 		[JsonProperty("measurements")] public List<DeckMeasurement> Measurements { get; set; } = new List<DeckMeasurement>();
 
-		public string ToJson() => JsonConvert.SerializeObject(this, Formatting.Indented);
+		public string ToJson() => JsonConvert.SerializeObject(this, Formatting.Indented, new StringEnumConverter());
 	}
 
 	/// <summary>An initiator, booster or accessory fitted in a hole.</summary>
@@ -173,6 +171,6 @@ namespace Cosmos.Holes.Contracts.Post
 	{
 		[JsonProperty("actualDecks")] public List<ActualDeckPost> ActualDecks { get; set; } = new List<ActualDeckPost>();
 
-		public string ToJson() => JsonConvert.SerializeObject(this, Formatting.Indented);
+		public string ToJson() => JsonConvert.SerializeObject(this, Formatting.Indented, new StringEnumConverter());
 	}
 }
