@@ -31,6 +31,8 @@ namespace Galmevo.SPCommon.Example
 				view.ZoomAll();
 				view.InvalidateView();
 				var analytics = new frmAnalyticsView { DataOwner = blast, _ParentWindow = view, StartPosition = FormStartPosition.Manual };
+				// As the program does with each data view it opens: fit the blast once it is shown.
+				analytics.Shown += (s2, e2) => analytics.ZoomAll();
 				analytics.Show(main);
 				analytics.Location = new Point(main.Right, main.Top);
 			};
