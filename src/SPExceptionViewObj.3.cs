@@ -234,6 +234,11 @@ namespace Galmevo.SPCommon
 					entries.Add(Tuple.Create(settings.DipTemperatureHotColor, hot + " - " + extreme));
 					entries.Add(Tuple.Create(settings.DipTemperatureExtremeColor, ">= " + extreme));
 					break;
+				case SPHoleException.WaterDepth:
+					// A wet hole is category 1 (the first colour of the scale); dry and undipped holes stay white.
+					entries.Add(Tuple.Create(scale[0], "Wet"));
+					entries.Add(Tuple.Create(Color.White, "Dry or not dipped"));
+					break;
 				case SPHoleException.DrillingAccuracy:
 					// Hole exception 1 is within tolerance, 2 short of it, 3 past it, 4 without a length.
 					// The sub-mode is the length compared with the design: drilled, first or dipped.

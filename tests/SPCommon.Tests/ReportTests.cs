@@ -94,6 +94,9 @@ namespace Galmevo.SPCommon.Tests
 			var kpiConfig = new KpiCfg.KpiSiteConfig { Kpis = { new KpiCfg.KpiConfig { Id = kpiId, Name = "Powder factor", Units = "kg/m3", DecimalPlaces = 2 } } };
 			var tagConfig = new KpiCfg.PlanTagSiteConfig { Categories = { new KpiCfg.TagCategory { Name = "Ground", Tags = { new KpiCfg.TagConfig { Name = "Wet ground", Tag = "wet" } } } } };
 			var notes = new Cosmos.Holes.Contracts.Get.PlanNoteArray { Notes = { new Cosmos.Holes.Contracts.Get.PlanNote { Note = "Water in row two", UserName = "ann", TimeOccurred = DateTime.UtcNow } } };
+			// The view last sorted the holes by drilling accuracy (none drilled: orange); one hole is wet.
+			Holes(blast)[0].DepthToWaterEx = 5;
+			blast.SetHoleExceptions(SPHoleException.DrillingAccuracy, 0, 0);
 			var view = new EVOpenGLControl { Width = 800, Height = 600, DataOwner = blast };
 			var centre = new T3DTransform();
 			centre.Translate(-1006, -2001.5, -100);
@@ -108,6 +111,11 @@ namespace Galmevo.SPCommon.Tests
 			string pdf = TempPdf("blastiq");
 			report.ExportDocument(pdf);
 
+			// The water depth map colours the holes by water, not by the view's check, and leaves the view's categories as they were.
+			using (PdfDocument doc = PdfReader.Open(pdf, PdfDocumentOpenMode.Import))
+			using (var map = new Bitmap(Image.FromStream(new MemoryStream(((PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)doc.Pages[2].Resources.Elements.GetDictionary("/XObject").Elements.Values.First()).Value).Stream.Value)), 218, 305))
+				Assert.DoesNotContain(Enumerable.Range(0, 218 * 305).Select(i => map.GetPixel(i % 218, i / 218)), c => c.R > 230 && c.G > 170 && c.G < 225 && c.B < 100);
+			Assert.All(blast.Holes(), h => Assert.Equal(4, h.HoleException));
 			string text = PdfText(pdf, out int pages);
 			Assert.Equal(4, pages); // front page, notes, water depth map, quantities (8 x 60.3 kg of ANFO)
 			foreach (string s in new[] { "Ridge Quarry", "Bench 42", "2 March 2026", "Wet ground", "(3.14)", "Water in row two", "(96.0)", "(102)", "(ANFO)", "(482.4)" })

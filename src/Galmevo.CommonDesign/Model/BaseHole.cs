@@ -159,7 +159,7 @@ namespace Galmevo.CommonDesign
 			set { _DesignMode = value; }
 		}
 
-		public int HoleException => _HoleException;
+		public int HoleException { get => _HoleException; internal set => _HoleException = value; }
 
 		/// <summary>Bit set of EBS logging problems of the hole.</summary>
 		public int LoggingException

@@ -106,9 +106,15 @@ namespace Galmevo.SPCommon.Reporting
 
 		public override void PrintRender(Graphics gr, Rectangle rect, IScalePrintViewport viewport, float screenPrint)
 		{
+			// Each hole is sorted by this page's check, printed, and given back the category the view set.
 			foreach (SPHole hole in Holes)
+			{
+				int found = hole.HoleException;
+				hole.SetHoleException((int)_Exception, _SubMode);
 				SPExceptionViewObj.PrintRender(gr, rect, viewport, hole, _Exception, _SubMode, true, SPExceptionViewObj.DrawElements.All,
 					BlastIqBlastReportManager.SHOW_ZONE_OF_INFLUENCE, BlastIqBlastReportManager.SHOW_ABANDONED, BlastIqBlastReportManager.SHOW_NOTDRILLED, null);
+				hole.HoleException = found;
+			}
 		}
 
 		protected override void PaintLegend(Graphics gr, RectangleF rect)
