@@ -457,6 +457,8 @@ namespace Galmevo.SPCommon
 					else if (exceptionType == SPHoleException.EnergyFactor && blast != null)
 						fill = GetColorFromRange(blast.UserSettings.ExceptionEnergyFactorMin, blast.UserSettings.ExceptionEnergyFactorMax,
 							blast.UserSettings.ExceptionEnergyFactorMode == 1 ? hole.ActualEnergyFactor() : hole.DesignEnergyFactor(), BaseHole.ExceptionColoursBlastIQ);
+					else if (exceptionType == SPHoleException.LoadingAccuracy || exceptionType == SPHoleException.LoadingAccuracyMass)
+						fill = hole.GetLoadingExceptionColor(0);
 					else
 						fill = hole.HoleException > 0 ? hole.ExceptionColour((int)exceptionType) : Color.White;
 					if (viewport.BlackAndWhite)
