@@ -302,8 +302,10 @@ namespace DevExpress.XtraBars
 			if (Edit == null)
 				return base.CreateLinkItem(inMenu);
 			Control c = Edit.CreateEditor();
+			// A tool strip leaves a hosted check box the size it had before taking the strip's font; sized again, it shows its
+			// caption whole. It is not transparent: Mono paints the strip's buttons, misplaced, as its background.
 			if (c is CheckEdit)
-				c.BackColor = Color.Transparent;
+				c.FontChanged += (s, e) => c.Size = c.PreferredSize;
 			else
 				c.Width = 100;
 			if (_EditValue != null)

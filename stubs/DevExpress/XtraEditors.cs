@@ -138,6 +138,8 @@ namespace DevExpress.XtraEditors
 			Maximum = decimal.MaxValue;
 			DecimalPlaces = 2;
 			TextAlign = HorizontalAlignment.Right;
+			// Mono docks the text box (Fill) before the buttons (Right), so they cover its right end; docked after them, it ends where they start.
+			Controls[0].SendToBack();
 			properties.PropertiesChanged += (s, e) => ApplyProperties();
 		}
 		public RepositoryItemSpinEdit Properties { get; }

@@ -200,6 +200,11 @@ namespace Galmevo.SPCommon.Tests
 			Type(Ctl<SpinEdit>(form, "spinHotTemperature"), "100");
 			Assert.Equal(100, blast.UserSettings.DipTemperatureHot);
 			Assert.Equal(2, holes[2].HoleException);
+			// The spin boxes' digits are not under their up/down buttons; the toolbar check boxes are wide enough for their captions.
+			foreach (var spin in All(form).OfType<SpinEdit>())
+				Assert.False(spin.Controls.OfType<TextBox>().Single().Bounds.IntersectsWith(spin.Controls.Cast<Control>().Single(c => !(c is TextBox)).Bounds));
+			foreach (var check in All(form).OfType<CheckEdit>().Where(c => c.Parent is ToolStrip))
+				Assert.True(check.Width >= check.PreferredSize.Width, check.Text);
 
 			// Another category lists its own checks.
 			Ctl<RadioGroup>(form, "radioGroupCategory").SelectedIndex = 1;
