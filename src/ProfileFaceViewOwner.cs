@@ -273,9 +273,8 @@ namespace Galmevo.SPCommon
         {
             T3DVector v = new T3DVector(coords);
             _Transform.ApplyTransform(v);
-            // X is negated before the midpoint is subtracted. Unless _MidPt.X is zero, this does
-            // not centre on the midpoint symmetrically.
-            double dX = (-v.X - _MidPt.X) * _PrintScale;
+            // X is negated (mirrored) about the midpoint.
+            double dX = -(v.X - _MidPt.X) * _PrintScale;
             double dY = (v.Z - _MidPt.Z) * _PrintScale;
 
             return new System.Drawing.Point(Convert.ToInt32(dX + (rect.Left + rect.Right) / 2),

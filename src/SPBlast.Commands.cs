@@ -51,6 +51,7 @@ namespace Galmevo.SPCommon
                     // points.
                     if (poly.PolylineType != PolylineClassType.Line)
                     {
+                        int first = points.Count;
                         for (int I = 0; I < poly.CoordsList.Count - 1; I++)
                         {
                             CreatePointsAlongLine(poly.CoordsList[I], poly.CoordsList[I + 1], points, interval, ref remainingDist);
@@ -61,6 +62,9 @@ namespace Galmevo.SPCommon
                             // the first, so a polygon of n vertices yields n segments while an
                             // open polyline yields n - 1.
                             CreatePointsAlongLine(poly.CoordsList[poly.CoordsList.Count - 1], poly.CoordsList[0], points, interval, ref remainingDist);
+                            // A point that closes the ring onto the polygon's first point is dropped.
+                            if (points.Count > first + 1 && T3DVector.Distance3D(points[first], points[points.Count - 1]) < 1e-6)
+                                points.RemoveAt(points.Count - 1);
                         }
                     }
                 }

@@ -370,6 +370,9 @@ namespace Galmevo.SPCommon.Tests
 			ikonTimingPlanFileV1Importer.ImportFromXMLFile(TempFile("plan.xml"));
 			ikonTimingPlanFileV1Importer.ImportFromXMLFile(TempFile("plan.xml"));
 			Assert.Equal((2, CDDefinitions.EBSBlasterType.B3000), (blast.GetHoleList().Count, blast.SPDefaultValues.EBSBlasterModel));
+			// A detonator below the loaded decks (10 m) but within the hole (11 m) keeps the file's depth.
+			ikonTimingPlanFileV1Importer.ImportFromXDocument(XDocument.Parse(PlanText().Replace("depth='9'", "depth='10.5'")));
+			Assert.Equal(10.5, existing.Loading.InitPoints.Single().Depth);
 		}
 
 		[Fact]

@@ -477,11 +477,14 @@ namespace Galmevo.SPCommon.Tests
 			SPBlast blast = Blast(out SPHole first, out SPHole second);
 			blast.ApplyRules(ItemSelection.All, out _, out _, out _, out _, false);
 			second.HoleID = "";
+			first.DesignAngle = 0.25;   // radians, posted in degrees
+			first.DesignBearing = Math.PI / 2;
 			var post = (HolePost)Type.GetType("Cosmos.XApi.HolePostDto, SPCommon")
 				.GetMethod("FromSPHole", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
 				.Invoke(null, new object[] { first, true });
 			Assert.Equal(first.HoleID, post.Name);
 			Assert.Equal((0m, 0m, 100m, 10m, 0.165m), (post.Design.CollarX, post.Design.CollarY, post.Design.CollarZ, post.Design.Length, post.Design.Diameter));
+			Assert.Equal((14.3239, 90.0), (Math.Round((double)post.Design.Angle, 4), Math.Round((double)post.Design.Bearing, 4)));
 			Assert.Equal(first.DesignLoading.Decks.Count(d => !d.IsEmpty), post.Design.Decks.Count);
 			Assert.Equal(first.DesignLoading.InitPoints.Count(), post.Design.Initiators.Count);
 			Assert.True(Cosmos.XApi.HolePostDto.IsValidToSend(first));

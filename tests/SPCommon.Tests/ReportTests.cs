@@ -210,6 +210,13 @@ namespace Galmevo.SPCommon.Tests
 			text = PdfText(TempPdf("emea"), out _);
 			Assert.Contains("3.8 m @ 3.0 m", text);
 			Assert.Contains("5.8 m @ 11.0 m", text);
+			// Its face view is centred on the mid point of the extents, here 10 m off the origin.
+			var face = new FaceViewPrintScaleViewport(300, 300, new T3DTransform(), 10, 3, false);
+			var box = new T3DRectPrism();
+			box.Include(new T3DVector(5, 0, 0));
+			box.Include(new T3DVector(15, 0, 10));
+			face.SetExtents(box);
+			Assert.Equal(new Point(150, 150), face.WorldToRect(new T3DVector(10, 0, 5), new Rectangle(0, 0, 300, 300)));
 
 			// The front row print lists the spacing between neighbouring holes down the row.
 			var frontRow = new PrintingSystem();

@@ -94,6 +94,17 @@ namespace Galmevo.SPCommon.Tests
 			var made = blast.Entities().OfType<PointClass>().Where(p => p != pt).Select(p => (p.Coords.X, p.Coords.Y)).ToList();
 			Assert.Equal(new[] { (5.0, 2.0), (7.0, 7.0) }, made);
 
+			// Points every 2 m (the dialog's interval) round a 4-3-5 m triangle: six, its first vertex's once.
+			int points = blast.Entities().OfType<PointClass>().Count();
+			Select(blast, Poly(blast, PolylineClassType.Polygon, 0, 0, 4, 0, 4, 3));
+			using (var ok = new Timer { Interval = 50 })
+			{
+				ok.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+				ok.Start();
+				blast.CreateSegmentPoints();
+			}
+			Assert.Equal(points + 6, blast.Entities().OfType<PointClass>().Count());
+
 			// Clip inside the square: the new surface keeps the plane's heights within it; the source goes.
 			Select(blast, surf, square);
 			blast.CreateNewSurfaceInsidePolygon(false, blast.LayerManager.DefaultLayer, false);

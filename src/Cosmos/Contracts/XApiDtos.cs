@@ -5,6 +5,7 @@ using System.Linq;
 using Cosmos.Holes.Contracts.Post;
 using Galmevo.CommonDesign;
 using Galmevo.SPCommon;
+using Galmevo.Utils;
 
 namespace Cosmos.XApi
 {
@@ -52,8 +53,8 @@ namespace Cosmos.XApi
 				CollarY = (decimal)collar.Y,
 				CollarZ = (decimal)collar.Z,
 				Length = (decimal)(x.DesignLength ?? x.Length),
-				Angle = (decimal)(x.DesignAngle ?? x.Angle),
-				Bearing = (decimal)(x.DesignBearing ?? x.Bearing),
+				Angle = (decimal)UnitsMgr.Convert(x.DesignAngle ?? x.Angle, UnitType.Angle, true),
+				Bearing = (decimal)UnitsMgr.Convert(x.DesignBearing ?? x.Bearing, UnitType.Angle, true),
 				Diameter = (decimal)((x.DesignDiameter ?? x.Diameter) / 1000.0),
 				Subdrill = (decimal?)x.DesignSubDrill,
 			};

@@ -220,13 +220,13 @@ namespace Galmevo.CommonDesign
 
 		public int PrimerCount { get; set; } = 1;
 
-		/// <summary>Depth below the collar; kept within the loading once the point belongs to one.</summary>
+		/// <summary>Depth below the collar, not above it once the point belongs to a loading; it may lie below the loaded decks.</summary>
 		public double Depth
 		{
 			get { return _Depth; }
 			set
 			{
-				_Depth = Owner != null ? Math.Max(0.0, Math.Min(value, Owner.Length)) : value;
+				_Depth = Owner != null ? Math.Max(0.0, value) : value;
 				if (Owner != null)
 					DeckInx = Owner.DeckIndexAt(_Depth);
 			}
