@@ -30,6 +30,9 @@ namespace Galmevo.SPCommon.MergeZone
 
     public override void BeforePopup(PopupMenu menu)
     {
+      base.BeforePopup(menu);
+      _biLock.Caption = "Lock holes";
+      _biUnLock.Caption = "Unlock holes";
       // Edit, delete, lock and unlock need at least one selected entity. The selection commands
       // below only need an entity owner to exist.
       _biEdit.Enabled = _Manager.EntityOwner != null && _Manager.EntityOwner.SelectionCount > 0;
@@ -43,6 +46,13 @@ namespace Galmevo.SPCommon.MergeZone
       _biSelectExact.Enabled = _Manager.EntityOwner != null;
       _biSelectLike.Enabled = _Manager.EntityOwner != null;
     } // BeforePopup
+
+    // The lock items lock the selected merge zone holes, not their layer.
+    protected override void LockSelected(bool locked)
+    {
+      if (locked) mnuLockHoles_Click(this, EventArgs.Empty);
+      else mnuUnlockHoles_Click(this, EventArgs.Empty);
+    } // LockSelected
     
     private void mnuLockHoles_Click(object sender, EventArgs e)
     {

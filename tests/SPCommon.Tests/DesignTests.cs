@@ -19,17 +19,38 @@ namespace Galmevo.SPCommon.Tests
 
 	public class DesignTests
 	{
-		/// <summary>Runs a command, closing (cancelling) every message box or dialog it opens; returns how many it opened.</summary>
-		static int Dismissing(Action command)
+		/// <summary>
+		/// Runs a command, closing (cancelling) every message box or dialog it opens; returns how many it opened.
+		/// When given, answer fills in the first input dialog instead (a failure closes it and is thrown after).
+		/// </summary>
+		static int Dismissing(Action command, Action<Form> answer = null)
 		{
 			int shown = 0;
+			Form answered = null;
+			Exception failure = null;
 			var timer = new Timer { Interval = 50 };
-			timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) { shown++; f.Close(); } };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x != answered).ToList())
+				{
+					shown++;
+					if (answer != null && answered == null && f is Forms.SimpleDialog)
+						(answered = f).BeginInvoke((Action)(() => { try { answer(f); } catch (Exception x) { failure = x; f.Close(); } }));
+					else
+						f.Close();
+				}
+			};
 			timer.Start();
 			try { command(); }
 			finally { timer.Stop(); timer.Dispose(); }
+			if (failure != null)
+				throw new Exception("The dialog's answer failed", failure);
 			return shown;
 		}
+
+		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+		static void PressOK(Form dialog) => All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
 
 		static PolylineClass Line(SPBlast blast, PolylineClassType type, params double[] xyz)
 		{
@@ -168,6 +189,37 @@ namespace Galmevo.SPCommon.Tests
 			AssertAt(holes[2], 5, 5, 1);
 			Assert.Equal(-9, holes[2].ToePt.Z, 3);
 			Assert.Equal(3, blast.SelectionCount);
+
+			// The line dialog shows what the command does: the closed 8-6-10 triangle is 24 m round,
+			// 5 m spacing past its corners gives 3 holes, and "right" leans them south of the east side.
+			blast = new DesignBlast();
+			Line(blast, PolylineClassType.Polygon, 0, 0, 30, 8, 0, 30, 0, 6, 30).Selected = true;
+			string figures = null;
+			Dismissing(() => blast.AddHolesAlongSelectedLines(), f =>
+			{
+				All(f).OfType<NumericUpDown>().First().Value = 5;
+				All(f).OfType<CheckBox>().Single(c => c.Text.Contains("right of the line")).Checked = true;
+				figures = string.Join(" ", All(f).OfType<Label>().Select(l => l.Text));
+				PressOK(f);
+			});
+			Assert.EndsWith("24.00 m Holes 3", figures);
+			Assert.Equal(3, Holes(blast).Count);
+			AssertAt(Holes(blast)[0], 0, 0, 30);
+			Assert.Equal(3 * Math.PI, Holes(blast)[0].DesignBearing.Value, 6);
+
+			// A refused entry in the hole values dialog leaves it open: length 0, then 12, is one hole.
+			var plain = new SPBlast();
+			plain.AddEntity(point = new PointClass(new T3DVector(5, 5, 1), null));
+			point.Selected = true;
+			Dismissing(() => plain.AddHolesAtSelectedPoints(), f =>
+			{
+				NumericUpDown length = All(f).OfType<NumericUpDown>().First();
+				length.Value = 0;
+				PressOK(f);
+				var later = new Timer { Interval = 200, Enabled = true };
+				later.Tick += (s, e) => { later.Dispose(); if (f.Visible) { length.Value = 12; PressOK(f); } };
+			});
+			Assert.Equal(12, Assert.Single(Holes(plain)).Length, 6);
 		}
 
 		[Fact]

@@ -247,6 +247,19 @@ namespace Galmevo.SPCommon.Tests
 				Assert.True(ColourNear(bmp, view.WorldToScreen(P(1.2, 0, 0)), Color.FromArgb(255, 128, 128), 1));
 				AssertShown(view, bmp, owner.ViewObjects(view).First(v => v.Entity == free), free.Coords, Color.Green);
 			}
+
+			// The menu's lock item locks the selected hole, not its layer.
+			var manager = new ToolManager { EntityOwner = owner, ContextMenu = new DevExpress.XtraBars.PopupMenu() };
+			var tool = (EVTool)Activator.CreateInstance(typeof(SPBlast).Assembly.GetType("Galmevo.SPCommon.MergeZone.SPMergeZoneSelectTool"), true);
+			manager.AddTool(tool);
+			manager.CurrentTool = tool;
+			owner.SelectNone(false);
+			free.Selected = true;
+			manager.ShowContextMenu();
+			var item = manager.ContextMenu.LinksPersistInfo.Select(l => l.Item).Single(i => i.Caption.StartsWith("Lock"));
+			((List<ToolStripItem>)typeof(DevExpress.XtraBars.BarItem).GetField("_Links", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(item)).First().PerformClick();
+			Assert.True(free.IsLocked);
+			Assert.False(layer.Locked);
 			form.Close();
 		}
 

@@ -487,7 +487,7 @@ namespace Galmevo.EVLibrary
 			AfterSelection();
 		}
 
-		private void LockSelected(bool locked)
+		protected virtual void LockSelected(bool locked)
 		{
 			foreach (ILayer layer in Owner.Selected().Select(x => x.Layer).Where(x => x != null).Distinct())
 				layer.Locked = locked;

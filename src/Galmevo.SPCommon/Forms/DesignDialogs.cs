@@ -99,46 +99,69 @@ namespace Galmevo.SPCommon.Forms
 		}
 	}
 
-	/// <summary>Options for placing holes along a polyline: spacing, end distance, order and which ends get holes.</summary>
+	/// <summary>Options for placing holes along a polyline: spacing, distance to the first hole, end hole, direction, side and grade.</summary>
 	public class frmAddHolesToLine : SimpleDialog
 	{
-		private readonly double _LineLength;
-		private readonly SpinEdit _Spacing, _EndDist;
-		private readonly CheckEdit _Angled, _Flip, _SkipFirst, _SkipLast;
+		private readonly PolylineClass _Line;
+		private readonly SpinEdit _Spacing, _Offset;
+		private readonly CheckEdit _EndHole, _Reverse, _DrillRight, _AtGrade;
 		private readonly LabelControl _Count;
 
-		public frmAddHolesToLine(PolylineClass line, double spacing, double endDist, bool angled, bool flip, bool skipFirst, bool skipLast, bool enableAngled) : base("Add holes along line")
+		public frmAddHolesToLine(PolylineClass line, double spacing, double offset, bool endHole, bool reverse, bool drillRight, bool atGrade, bool enableAtGrade) : base("Add holes along line")
 		{
-			List<T3DVector> pts = line.CoordsList;
-			for (int i = 1; i < pts.Count; i++)
-				_LineLength += T3DVector.Distance2D(pts[i - 1], pts[i]);
-			AddRow("Line length", new LabelControl { Text = UnitsMgr.DisplayStrWithUnits(_LineLength, UnitType.Distance, "F2") });
+			_Line = line;
 			_Spacing = AddNumber("Hole spacing", spacing, UnitType.Distance, 2);
-			_EndDist = AddNumber("Minimum distance from the ends", endDist, UnitType.Distance, 2);
-			_Angled = AddCheck("Holes follow the slope of the line", angled);
-			_Angled.Enabled = enableAngled;
-			_Flip = AddCheck("Reverse the direction of the line", flip);
-			_SkipFirst = AddCheck("No hole at the first position", skipFirst);
-			_SkipLast = AddCheck("No hole at the last position", skipLast);
+			_Offset = AddNumber("Distance along the line to the first hole", offset, UnitType.Distance, 2);
+			_EndHole = AddCheck("Also a hole at the end of an open line", endHole);
+			_Reverse = AddCheck("Start from the last point (this swaps left and right)", reverse);
+			_DrillRight = AddCheck("Holes lean to the right of the line (else to the left)", drillRight);
+			_AtGrade = AddCheck("Design at grade: collars move up the hole track from the grade", atGrade);
+			_AtGrade.Enabled = enableAtGrade;
+			AddRow("Line length", new LabelControl { Text = UnitsMgr.DisplayStrWithUnits(Path().LineLength(), UnitType.Distance, "F2") });
 			_Count = AddRow("Holes", new LabelControl());
 			EventHandler update = (s, e) => _Count.Text = HoleCount().ToString();
 			_Spacing.ValueChanged += update;
-			_EndDist.ValueChanged += update;
-			_SkipFirst.CheckedChanged += update;
-			_SkipLast.CheckedChanged += update;
+			_Offset.ValueChanged += update;
+			_Reverse.CheckedChanged += update;
 			update(null, EventArgs.Empty);
 		}
 
-		/// <summary>Holes the entries give: one per spacing over the usable length, less the skipped ends.</summary>
+		/// <summary>The path the holes follow: the line, back to its first point for a polygon, reversed when asked.</summary>
+		private EVPolyline Path()
+		{
+			EVPolyline path = new EVPolyline(false, _Line.CoordsList);
+			if (_Line.PolylineType == PolylineClassType.Polygon)
+				path.CoordsList.Add(_Line.CoordsList[0]);
+			if (_Reverse.Checked)
+				path.CoordsList.Reverse();
+			return path;
+		}
+
+		/// <summary>
+		/// Holes the command places: one each spacing from the first hole's distance on, moved on
+		/// past any point closer than a spacing in plan to the hole before. (The command takes
+		/// closed lines only, so the end hole of an open line never adds one.)
+		/// </summary>
 		private int HoleCount()
 		{
-			double spacing = ValueOf(_Spacing), usable = _LineLength - 2 * ValueOf(_EndDist);
-			if (spacing <= 0 || usable < 0)
+			double spacing = ValueOf(_Spacing), bearing;
+			if (spacing <= 0)
 				return 0;
-			int n = (int)Math.Floor(usable / spacing + 1e-9) + 1;
-			if (_SkipFirst.Checked) n--;
-			if (_SkipLast.Checked && n > 0) n--;
-			return Math.Max(0, n);
+			EVPolyline path = Path();
+			T3DVector last = null;
+			int n = 0;
+			for (double d = ValueOf(_Offset); d <= path.LineLength(); d += spacing)
+			{
+				T3DVector p = path.FindPointAlong(d, out bearing);
+				while (last != null && p != null && T3DVector.Distance2D(p, last) < spacing)
+					p = path.FindPointAlong(d += 0.01, out bearing);
+				if (p != null)
+				{
+					last = p;
+					n++;
+				}
+			}
+			return n;
 		}
 
 		protected override string Check()
@@ -149,16 +172,18 @@ namespace Galmevo.SPCommon.Forms
 		public static bool Execute(IWin32Window owner, PolylineClass line, ref double holeSpacing, ref double minDistFromEnd, ref bool angledPolyline,
 			ref bool flipDirectionOrder, ref bool skipFirstHole, ref bool skipLastHole, bool enableCheckBox)
 		{
+			// The values go, in order, to AddHolesAlongSelectedLines as spacing, offset, useEntire,
+			// reverseLine, drillRight and designAtGrade.
 			using (frmAddHolesToLine dlg = new frmAddHolesToLine(line, holeSpacing, minDistFromEnd, angledPolyline, flipDirectionOrder, skipFirstHole, skipLastHole, enableCheckBox))
 			{
 				if (!dlg.ShowOK(owner))
 					return false;
 				holeSpacing = ValueOf(dlg._Spacing);
-				minDistFromEnd = ValueOf(dlg._EndDist);
-				angledPolyline = dlg._Angled.Enabled && dlg._Angled.Checked;
-				flipDirectionOrder = dlg._Flip.Checked;
-				skipFirstHole = dlg._SkipFirst.Checked;
-				skipLastHole = dlg._SkipLast.Checked;
+				minDistFromEnd = ValueOf(dlg._Offset);
+				angledPolyline = dlg._EndHole.Checked;
+				flipDirectionOrder = dlg._Reverse.Checked;
+				skipFirstHole = dlg._DrillRight.Checked;
+				skipLastHole = dlg._AtGrade.Enabled && dlg._AtGrade.Checked;
 				return true;
 			}
 		}

@@ -15,7 +15,7 @@ namespace Galmevo.SPCommon.Forms
 	public class SimpleDialog : XtraForm
 	{
 		private readonly TableLayoutPanel _Table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-		protected readonly SimpleButton _OK = new SimpleButton { Text = "OK", DialogResult = DialogResult.OK };
+		protected readonly SimpleButton _OK = new SimpleButton { Text = "OK" };
 		protected readonly SimpleButton _Cancel = new SimpleButton { Text = "Cancel", DialogResult = DialogResult.Cancel };
 		private readonly FlowLayoutPanel _Buttons;
 
@@ -40,11 +40,12 @@ namespace Galmevo.SPCommon.Forms
 			CancelButton = _Cancel;
 			_OK.Click += (s, e) =>
 			{
+				// The dialog closes only on accepted entries: under Mono a DialogResult once set closes it.
 				string message = Check();
 				if (message == null)
-					return;
-				XtraMessageBox.Show(this, message, Text);
-				DialogResult = DialogResult.None;
+					DialogResult = DialogResult.OK;
+				else
+					XtraMessageBox.Show(this, message, Text);
 			};
 		}
 
