@@ -160,7 +160,7 @@ namespace Galmevo.SPCommon.Classes
                     var isReady = await this.WaitForPlanIsReady(plansApi, blast);
 
                     if (!isReady)
-                        continue;
+                        throw new TimeoutException("The plan did not become ready in time.");
 
                     var data = deckActuals.ActualDecks
                         .Skip(skip)
@@ -229,9 +229,9 @@ namespace Galmevo.SPCommon.Classes
         {
             List<DeckMeasurement> Dmeas = new List<DeckMeasurement>();
 
-            // VariantID entries are dropped here, so ReadMeasurements never sees a variant from
-            // this path and looks products up by product id alone.
-            Dmeas = measurements.Measurements.Where(x => x.Property == DeckMeasurementProperty.Weight || x.Property == DeckMeasurementProperty.Stemming || x.Property == DeckMeasurementProperty.ProductID || x.Property == DeckMeasurementProperty.Horizon).ToList();
+            // VariantID entries are kept here, so ReadMeasurements can look products up by variant
+            // when one is present.
+            Dmeas = measurements.Measurements.Where(x => x.Property == DeckMeasurementProperty.Weight || x.Property == DeckMeasurementProperty.Stemming || x.Property == DeckMeasurementProperty.ProductID || x.Property == DeckMeasurementProperty.VariantID || x.Property == DeckMeasurementProperty.Horizon).ToList();
 
             //Filter for the most recent results for each hole,deck independently
             for (int i = Dmeas.Count - 1; i > 0; i--)
@@ -400,7 +400,7 @@ namespace Galmevo.SPCommon.Classes
                 catch (System.Web.HttpException httpException)
                 {
                     // Ignore not found errors
-                    if (httpException.ErrorCode != 404)
+                    if (httpException.GetHttpCode() != 404)
                         throw;
                 }
                 if (!isReady)

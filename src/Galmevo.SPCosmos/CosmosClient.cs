@@ -65,13 +65,16 @@ namespace Galmevo.SPCosmos.Client
 
 	/// <summary>
 	/// The service answered with an error status; ErrorCode is the HTTP status (callers catch it
-	/// as an HttpException too) and ErrorContent holds the body (JSON code, message, errors).
+	/// as an HttpException too, and read it there with GetHttpCode) and ErrorContent holds the
+	/// body (JSON code, message, errors).
 	/// </summary>
 	public class ApiException : System.Web.HttpException
 	{
 		public string ErrorContent { get; }
 
-		public ApiException(int errorCode, string message, string errorContent = null) : base(message, errorCode)
+		public new int ErrorCode => GetHttpCode();
+
+		public ApiException(int errorCode, string message, string errorContent = null) : base(errorCode, message)
 		{
 			ErrorContent = errorContent;
 		}
