@@ -39,7 +39,7 @@ namespace Cosmos.XApi
                     // now, converted to UTC.
                     var timestamp = (parameter == null ? DateTime.Now.Subtract(TimeSpan.FromMinutes(5)): parameter.Timestamp).ToUniversalTime();
 
-                    yield return new HoleMeasurementPost { DeviceName = deviceName, HoleName = hole.HoleID, Property = HoleMeasurementProperty.Water, TimeOccurred = timestamp, UserName = userName, Value = hole.DepthToWater.Value.ToString(CultureInfo.InvariantCulture) };
+                    yield return new HoleMeasurementPost { DeviceName = deviceName, HoleName = hole.HoleID, Property = HoleMeasurementProperty.Water, TimeOccurred = timestamp, UserName = userName, Value = hole.DepthToWaterEx.Value.ToString(CultureInfo.InvariantCulture) };
                 }
             }
 
