@@ -48,9 +48,9 @@ namespace Galmevo.SPCommon.Forms
 			spinEnergyFactorMax.Value = (decimal)UnitsMgr.Convert(_DataOwner.UserSettings.ExceptionEnergyFactorMax, UnitType.EnergyFactor);
 			radioGroupEnergyFactorMode.SelectedIndex = Math.Max(0, _DataOwner.UserSettings.ExceptionEnergyFactorMode);
 
-			// If _DataOwner is null the threshold falls back to 5. This value is not converted
-			// through UnitsMgr, although GetControls converts it back with ConvertExternal.
-			spinThreshold.Value = (decimal)(_DataOwner?.ExceptionCollarAccuracyThreshold ?? 5);
+			// If _DataOwner is null the threshold falls back to 5. This value is converted
+			// through UnitsMgr, matching the ConvertExternal in GetControls.
+			spinThreshold.Value = (decimal)UnitsMgr.Convert(_DataOwner?.ExceptionCollarAccuracyThreshold ?? 5, UnitType.Length);
 
 			spinRechargeMin.Value = (decimal)UnitsMgr.Convert(_DataOwner.UserSettings.ExceptionRechargeMin, UnitType.Length);
 			spinRechargeMax.Value = (decimal)UnitsMgr.Convert(_DataOwner.UserSettings.ExceptionRechargeMax, UnitType.Length);
@@ -197,6 +197,11 @@ namespace Galmevo.SPCommon.Forms
 
         private void chkShowTolerance_CheckedChanged(object sender, EventArgs e)
         {
+            if (_Loading)
+            {
+                return;
+            }
+
             GetControls();
             SetUnits();
             SetHoleExceptions();
@@ -206,6 +211,11 @@ namespace Galmevo.SPCommon.Forms
 
         private void chkShowHorizonTolerances_CheckedChanged(object sender, EventArgs e)
         {
+            if (_Loading)
+            {
+                return;
+            }
+
             GetControls();
             SetUnits();
             SetHoleExceptions();
