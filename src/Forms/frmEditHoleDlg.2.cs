@@ -285,32 +285,31 @@ namespace Galmevo.SPCommon.Forms
             this.editInterceptX.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[23]);
 
 
-            // Unlike the lines above, these do not check for a null hole, so they depend on the
-            // first entity being an SPHole.
-            this.chkImported1.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[0]);
-            this.chkImported2.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[1]);
-            this.chkImported3.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[2]);
-            this.chkImported4.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[3]);
-            this.chkImported5.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[4]);
-            this.chkImported6.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[5]);
-            this.chkImported7.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[6]);
-            this.chkImported8.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[7]);
-            this.chkImported9.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[8]);
-            this.chkImported10.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[9]);
-            this.chkImported11.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[10]);
-            this.chkImported12.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[11]);
-            this.chkImported13.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[12]);
-            this.chkImported14.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[13]);
-            this.chkImported15.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[14]);
-            this.chkImported16.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[15]);
-            this.chkImported17.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[16]);
-            this.chkImported18.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[17]);
-            this.chkImported19.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[18]);
-            this.chkImported20.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[19]);
-            this.chkImported21.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[20]);
-            this.chkImported22.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[21]);
-            this.chkImported23.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[22]);
-            this.chkImported24.Enabled = chkManual.Checked && (!hole.CosmosIntercepts[23]);
+            // Like the lines above, a null hole leaves these editable.
+            this.chkImported1.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[0]);
+            this.chkImported2.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[1]);
+            this.chkImported3.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[2]);
+            this.chkImported4.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[3]);
+            this.chkImported5.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[4]);
+            this.chkImported6.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[5]);
+            this.chkImported7.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[6]);
+            this.chkImported8.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[7]);
+            this.chkImported9.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[8]);
+            this.chkImported10.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[9]);
+            this.chkImported11.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[10]);
+            this.chkImported12.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[11]);
+            this.chkImported13.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[12]);
+            this.chkImported14.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[13]);
+            this.chkImported15.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[14]);
+            this.chkImported16.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[15]);
+            this.chkImported17.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[16]);
+            this.chkImported18.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[17]);
+            this.chkImported19.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[18]);
+            this.chkImported20.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[19]);
+            this.chkImported21.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[20]);
+            this.chkImported22.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[21]);
+            this.chkImported23.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[22]);
+            this.chkImported24.Enabled = chkManual.Checked && ((hole == null) || !hole.CosmosIntercepts[23]);
         }
 
         private void btnApply_Click(object sender, EventArgs e)
