@@ -415,6 +415,10 @@ namespace Galmevo.SPCommon.Forms
 				}
 
 				// Changes are written only after every blocking check has passed.
+				if (e.Cancel)
+				{
+					return;
+				}
 				UpdateEntities(true);
 
 				if (hole != null)

@@ -290,6 +290,20 @@ namespace Galmevo.SPCommon.Tests
 			Assert.Equal(14, hole.DesignLength.Value, 6);
 			Assert.Equal(11.5, hole.MeasuredLength.Value, 6);
 			Assert.Equal(snapshots + 1, hole.LoadingTracking.Snapshots.Count);
+
+			// On OK a name the hole's logger cannot show is refused, and nothing is written.
+			SPEBSLeadin.AddToNode(blast, hole, 1, "SN1", "L1", CDDefinitions.EBSLoggerType.EBS1, false);
+			string id = hole.HoleID;
+			_Messages.Clear();
+			Modal(() => frmEditHoleDlg.Execute(null, blast, new[] { hole }), edit =>
+			{
+				Type(Ctl<TextEdit>(edit, "editID"), "TOO LONG");
+				Type(Ctl<ucUnitEdit>(edit, "editDesignLength"), "16");
+				Press("btnOK", edit);
+				Assert.Equal(new[] { Galmevo.SPCommon.Properties.StrResources.stIkonInvlHoleID }, _Messages);
+				Press("btnCancel", edit);
+			});
+			Assert.Equal((id, 14.0), (hole.HoleID, Math.Round(hole.DesignLength.Value, 6)));
 		});
 
 		[Fact]
