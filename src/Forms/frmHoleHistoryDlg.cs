@@ -192,7 +192,7 @@ namespace Galmevo.SPCommon.Forms
         {
           // This runs from task continuations on pool threads, so the message box is re-posted
           // onto the form's UI thread.
-          parentForm.Invoke(new Action<Form, Exception, bool>(DisplayException), parentForm, exception, isServerError);
+          parentForm.BeginInvoke(new Action<Form, Exception, bool>(DisplayException), parentForm, exception, isServerError);
         }
         else
         {
@@ -268,7 +268,7 @@ namespace Galmevo.SPCommon.Forms
       }
 
       // The button stays disabled while the request runs, so the same update cannot start twice.
-      // The finally block re-enables it even when Login rethrows.
+      // The finally block re-enables it even when the request fails.
       this.btnUpdateCosmosHistory.Enabled = false;
       try
       {
@@ -649,9 +649,9 @@ namespace Galmevo.SPCommon.Forms
         IWin32Window parent = this;
         HandleException(ex, true, parent);
 
-        // The error is reported and then rethrown. The calling button's finally block still
-        // re-enables it.
-        throw;
+        // The error is reported and the login counts as unsuccessful. The calling button's
+        // finally block still re-enables it.
+        return false;
       }
     }
 
