@@ -347,12 +347,13 @@ namespace Galmevo.SPCommon.Fragmentation
             {
                 _HasError = true;
                 memoErrors.Text = errmsg;
+                return;
             }
             else
                 TSError.PageVisible = false;
 
-            // The data binding below still runs when there is an error, so MaterialTypeMgr and
-            // _RockClassMgr must be non-null even without a base case.
+            // The data binding below runs only when there is no error, so the base case and its
+            // rock are present here.
             gridMaterialTypeMap.DataSource = _ModelData.MaterialTypeMgr.Map;
             ((RepositoryItemLookUpEditBase)repositoryItemLookUpEdit1).DataSource = _RockClassMgr.Rocks;
             ((RepositoryItemLookUpEditBase)repositoryItemLookUpEdit1).ValueMember = "GlobalId";
