@@ -96,7 +96,7 @@ namespace Galmevo.SPCommon.HoleTracking
 			Temperature = holeParams.Temperature;
 			SpecificEnergy = holeParams.SpecificEnergy;
 			Intercepts = holeParams.Intercepts.ToArray();
-			CosmosIntercepts = holeParams.CosmosIntercepts.ToArray();
+			CosmosIntercepts = holeParams.CosmosIntercepts?.ToArray();
 			WetState = holeParams.WetState;
 			CollarLocked = holeParams.CollarLocked;
 			Comment = holeParams.Comment;
@@ -303,6 +303,8 @@ namespace Galmevo.SPCommon.HoleTracking
 			var retVal = (BaseHoleParamsSnapshot)MemberwiseClone();
 			retVal.Coords = (T3DVector)Coords.Clone();
 			retVal.ToePt = (T3DVector)ToePt.Clone();
+			retVal.Intercepts = Intercepts?.ToArray();
+			retVal.CosmosIntercepts = CosmosIntercepts?.ToArray();
 			retVal.ActualLoading = new HoleLoading();
 			retVal.ActualLoading.AssignData(ActualLoading);
 			if (GammaLog != null)
@@ -315,7 +317,7 @@ namespace Galmevo.SPCommon.HoleTracking
 
 		/// <summary>
 		/// Copies the values into this instance's existing vector, loading and gamma log objects
-		/// instead of replacing them. Those objects must therefore already exist.
+		/// instead of replacing them. The vector and loading objects must therefore already exist.
 		/// </summary>
 		public void AssignData(object anObj)
 		{
@@ -344,7 +346,7 @@ namespace Galmevo.SPCommon.HoleTracking
 			Temperature = toCopy.Temperature;
 			SpecificEnergy = toCopy.SpecificEnergy;
 			Intercepts = toCopy.Intercepts.ToArray();
-			CosmosIntercepts = toCopy.CosmosIntercepts.ToArray();
+			CosmosIntercepts = toCopy.CosmosIntercepts?.ToArray();
 			WetState = toCopy.WetState;
 			CollarLocked = toCopy.CollarLocked;
 			Comment = toCopy.Comment;
@@ -354,7 +356,14 @@ namespace Galmevo.SPCommon.HoleTracking
 			IsAbandoned = toCopy.IsAbandoned;
 			IsPotentialMisfire = toCopy.IsPotentialMisfire;
 
-			GammaLog.AssignData(toCopy.GammaLog);
+			if (toCopy.GammaLog == null)
+				GammaLog = null;
+			else
+			{
+				if (GammaLog == null)
+					GammaLog = new SPGammaLog();
+				GammaLog.AssignData(toCopy.GammaLog);
+			}
 		}
 
 		/// <summary>
