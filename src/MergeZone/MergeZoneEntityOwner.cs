@@ -90,10 +90,11 @@ namespace Galmevo.SPCommon.MergeZone
     {
       base.AddEntity(entity, silent);
 
-      // Only one closed blast boundary is kept. Adding any polyline deletes the first one found,
+      // Only one closed blast boundary is kept. Adding a closed blast boundary deletes the first one found,
       // and this runs after base.AddEntity but before the new entity joins SurveyEntities, so the
       // new entity can never match itself.
-      if (entity is PolylineClass)
+      if (entity is PolylineClass &&
+        (entity as PolylineClass).PolylineType == PolylineClassType.BlastBoundaryCloseLoop)
       {
         var oldPolyline = GetPolygon();
         if(oldPolyline != null)
@@ -181,7 +182,7 @@ namespace Galmevo.SPCommon.MergeZone
       double resultOffset;
       var lastAdded = new T3DVector();
       // The loop is inclusive, so a position exactly at the line length still gets a hole. A
-      // spacing of zero or less never moves curPos forward and the loop never ends.
+      // spacing of zero or less places only the first position and then ends the loop.
       while (curPos <= polyline.LineLength())
       {
         var findPoint = polyline.FindPointAlong(curPos, out resultOffset);
@@ -200,6 +201,8 @@ namespace Galmevo.SPCommon.MergeZone
           lastAdded.AssignData(hole.Coords);
         }
 
+        if (spacing <= 0)
+          break;
         curPos += spacing;
       }
 
