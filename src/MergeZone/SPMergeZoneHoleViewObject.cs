@@ -196,8 +196,6 @@ namespace Galmevo.SPCommon.MergeZone
                         OpenTK.Graphics.OpenGL.GL.Color3(glControl.GetColor(Color.Gray));
                         glControl.DrawCircle2D(ptSc.X, ptSc.Y, HOLE_RADIUS, false);
                     }
-                    else
-                        return;
                 }
 
                 #endregion
@@ -220,7 +218,10 @@ namespace Galmevo.SPCommon.MergeZone
                     OpenTK.Graphics.OpenGL.GL.PointSize(1);
                 }
                 else
+                {
+                    GL.Enable(EnableCap.DepthTest);
                     return;
+                }
 
                 #endregion
             }
