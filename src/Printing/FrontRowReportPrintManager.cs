@@ -157,6 +157,7 @@ namespace Galmevo.SPCommon.Printing
             // the manager was built.
             Rectangle documentRect = new Rectangle(0, 0, (int)_PrintingSystem.Graph.ClientPageSize.Width, (int)_PrintingSystem.Graph.ClientPageSize.Height);
             _DrawRect = new Rectangle(documentRect.Location, documentRect.Size);
+            SetPrintScale(Size.Round(new SizeF(_DrawRect.Width, _DrawRect.Height / 2)));
 
             // Rows without holes are skipped. BuildBaselineModel divides by the hole count, so an
             // empty row would give a non-finite average depth.
@@ -365,8 +366,8 @@ namespace Galmevo.SPCommon.Printing
             g.BorderColor = Color.Black;
 
             Version v = new Version(Application.ProductVersion);
-            var scaleString = _PrintScale == 0 ? string.Format(StrResources.stProfilePrintNoScale, Utils.SPFeatures.Variant.ToString(), v.ToString(2))
-                : string.Format(StrResources.stProfilePrintScale, _PrintScale, Utils.SPFeatures.Variant.ToString(), v.ToString(2));
+            var scaleString = _UserPrintScale == 0 ? string.Format(StrResources.stProfilePrintNoScale, Utils.SPFeatures.Variant.ToString(), v.ToString(2))
+                : string.Format(StrResources.stProfilePrintScale, _UserPrintScale, Utils.SPFeatures.Variant.ToString(), v.ToString(2));
 
             // This blank cell spans rows 0 and 1 of the left column and reserves the area where
             // the logo is drawn.
