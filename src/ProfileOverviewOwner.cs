@@ -318,8 +318,9 @@ namespace Galmevo.SPCommon
                             }
 
                             // DrawLines throws when fewer than two points are given, so a vertical
-                            // profile with zero or one point fails here.
-                            gr.DrawLines(p, pts.ToArray());
+                            // profile with zero or one point draws no track.
+                            if (pts.Count >= 2)
+                                gr.DrawLines(p, pts.ToArray());
                         }
                         else
                         {
