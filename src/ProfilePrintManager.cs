@@ -208,7 +208,7 @@ namespace Galmevo.SPCommon
                         rect.Offset(0, pageRect.Height);
                         // Only the vertical offset is kept, so the next page starts again at the
                         // left edge.
-                        rect.Location = new Point(pageRect.Left, rect.Bottom);
+                        rect.Location = new Point(pageRect.Left, rect.Top);
                     }
                     else
                     {
@@ -252,7 +252,7 @@ namespace Galmevo.SPCommon
                 }
 
                 IntPtr hemf = MiscWin32Api.CloseEnhMetaFile(hEmfDC);
-                return new Metafile(hemf, false);
+                return new Metafile(hemf, true);
             }
             catch (Exception)
             {
@@ -308,7 +308,7 @@ namespace Galmevo.SPCommon
             // row is dropped. When both have the same length, the base profile's array supplies
             // the distances.
             int nArrayLeng = nDevLength > nBaseLength ? nDevLength : nBaseLength;         //the longer one
-            List<BurdenValRec> EditVertBurdenArray = nDevLength > nBaseLength ? hole.DevProfile.EditVertBurdenArray : hole.BaseProfile.EditVertBurdenArray;
+            List<BurdenValRec> EditVertBurdenArray = nDevLength > nBaseLength ? hole.DevProfile.EditVertBurdenArray : hole.BaseProfile != null ? hole.BaseProfile.EditVertBurdenArray : new List<BurdenValRec>();
 
             // This is the number of table rows that fit in the page height less 30 px, minus one
             // row. If the whole array fits, it equals nArrayLeng and the table never breaks. For
@@ -363,7 +363,7 @@ namespace Galmevo.SPCommon
 
                 // Once the limit row is drawn, the remaining rows continue from the top of the
                 // next page. currY restarts at zero there because no column headings are repeated.
-                if (dwLimitRow != nArrayLeng && i == dwLimitRow)
+                if (dwLimitRow != nArrayLeng && dwLimitRow >= 0 && i % (dwLimitRow + 1) == dwLimitRow)
                 {
                     rect.Offset(0, pageRectHeight);
                     currY = 0.0f;
@@ -569,8 +569,8 @@ namespace Galmevo.SPCommon
 
                 // A zero print scale selects the text without a scale ratio. Both texts include
                 // the variant and the two-part product version.
-                string sDefValue = _PrintScale != 0.0
-                    ? string.Format(StrResources.stProfilePrintScale, _PrintScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2))
+                string sDefValue = _UserPrintScale != 0.0
+                    ? string.Format(StrResources.stProfilePrintScale, _UserPrintScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2))
                     : string.Format(StrResources.stProfilePrintNoScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2));
 
                 gr.DrawString(sDefValue, Color.Black, new RectangleF(rect.Left + MM(18.0f), rect.Top + MM(10.0f), MM(52.0f), MM(5.0f)), DevExpress.XtraPrinting.BorderSide.Top | DevExpress.XtraPrinting.BorderSide.Right | DevExpress.XtraPrinting.BorderSide.Bottom);
@@ -617,8 +617,8 @@ namespace Galmevo.SPCommon
                 Version ver = new Version(Application.ProductVersion);
                 gr.Font = _LegendFont;
 
-                string sDefValue = _PrintScale != 0.0
-                    ? string.Format(StrResources.stProfilePrintScale, _PrintScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2))
+                string sDefValue = _UserPrintScale != 0.0
+                    ? string.Format(StrResources.stProfilePrintScale, _UserPrintScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2))
                     : string.Format(StrResources.stProfilePrintNoScale, Galmevo.Utils.SPFeatures.Variant, ver.ToString(2));
 
                 gr.DrawString(sDefValue, Color.Black, new RectangleF(rect.Left + MM(18.0f), rect.Top + MM(10.0f), MM(52.0f), MM(5.0f)), DevExpress.XtraPrinting.BorderSide.Top | DevExpress.XtraPrinting.BorderSide.Right | DevExpress.XtraPrinting.BorderSide.Bottom);

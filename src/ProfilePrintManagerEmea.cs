@@ -643,7 +643,7 @@ namespace Galmevo.SPCommon
 			gr.Font = new Font(gr.Font, FontStyle.Regular);
 			// A zero print scale means no fixed scale, so the no-scale text is shown instead of a
 			// ratio.
-			string scale = (_PrintScale == 0) ? string.Format(StrResources.stProfilePrintNoScale, SPFeatures.Variant.ToString(), version.ToString(2)) : string.Format(StrResources.stProfilePrintScale, _PrintScale, SPFeatures.Variant.ToString(), version.ToString(2));
+			string scale = (_UserPrintScale == 0) ? string.Format(StrResources.stProfilePrintNoScale, SPFeatures.Variant.ToString(), version.ToString(2)) : string.Format(StrResources.stProfilePrintScale, _UserPrintScale, SPFeatures.Variant.ToString(), version.ToString(2));
 			gr.DrawString(scale, Color.Black, new RectangleF(rect.Left + MM(18), rect.Top + MM(10), MM(52), lineHeight), BorderSide.Top | BorderSide.Right | BorderSide.Bottom);
 			gr.DrawString(CommonDesign.BlastContext.Context.BlastHeader.Mine, Color.Black, new RectangleF(rect.Left + MM(18), rect.Top + MM(15), MM(52), lineHeight), BorderSide.Top | BorderSide.Right | BorderSide.Bottom);
 			gr.DrawString(CommonDesign.BlastContext.Context.BlastHeader.Location, Color.Black, new RectangleF(rect.Left + MM(18), rect.Top + MM(20), MM(52), lineHeight), BorderSide.Top | BorderSide.Right | BorderSide.Bottom);

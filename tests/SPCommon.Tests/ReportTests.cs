@@ -190,6 +190,15 @@ namespace Galmevo.SPCommon.Tests
 			Assert.All(pages, p => { Assert.Contains("(3.1)", p); Assert.Contains("(6.0)", p); Assert.Contains("(12.0)", p); });
 			Assert.Contains("(1)", pages[0]);
 			Assert.Contains("(2)", pages[1]);
+
+			// Landscape pages hold four holes side by side, so five holes take two pages.
+			holes = Holes(blast).Take(5).ToList();
+			CalculateProfiles(holes);
+			ps = new PrintingSystem();
+			using (new ProfilePrintManager(ps, view, false, 200, 3, false, holes, new Set<ProfilePrintOptions>()))
+				ps.ExportToPdf(TempPdf("profiles"));
+			PdfText(TempPdf("profiles"), out count);
+			Assert.Equal(2, count);
 		}
 
 		[Fact]
