@@ -415,8 +415,8 @@ namespace Galmevo.SPCommon.Reporting
                 timeEnvelopePs.Graph.PageUnit = GraphicsUnit.Pixel;
                 // The 0.95 factor keeps the plot slightly inside the printable area. For example,
                 // 1000 px of space gives a 950 px plot.
-                float timeEnvelopePlotWidthPx = (timeEnvelopePs.Graph.ClientPageSize.Width - top_pixel - bottom_pixel) * 0.95f;
-                float timeEnvelopePlotHeightPx = (timeEnvelopePs.Graph.ClientPageSize.Height - left_pixel - right_pixel) * 0.95f;
+                float timeEnvelopePlotWidthPx = (timeEnvelopePs.Graph.ClientPageSize.Width - left_pixel - right_pixel) * 0.95f;
+                float timeEnvelopePlotHeightPx = (timeEnvelopePs.Graph.ClientPageSize.Height - top_pixel - bottom_pixel) * 0.95f;
                 // The casts truncate toward zero, so 950.7 px becomes 950 px.
                 Size timeEnvelopePlotSizePx = new Size((int)timeEnvelopePlotWidthPx, (int)timeEnvelopePlotHeightPx);
 
