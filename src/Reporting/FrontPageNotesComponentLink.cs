@@ -193,7 +193,7 @@ namespace Galmevo.SPCommon.Reporting
         /// Returns local time for the site which the blast belongs to.
         /// It uses CM field 'Site . TimeZone' for the time zone ID or the user's local setting if the TimeZont field is empty. 
         /// </summary>
-        private double GetSiteTimeZoneOffset()
+        private double GetSiteTimeZoneOffset(DateTime utc)
         {
             var sTimeZone = TimeZoneInfo.Local;
             // If the site time zone id is empty, the machine's local zone is used. An id that
@@ -208,9 +208,9 @@ namespace Galmevo.SPCommon.Reporting
                 catch (Exception) { }
 
             }
-            // Only the base (standard) offset is returned, so daylight saving is never applied.
-            // For example, a zone at +10 with +11 in summer always gives 10.
-            return sTimeZone.BaseUtcOffset.TotalHours;
+            // The offset in force at the given UTC time is returned, so daylight saving is applied.
+            // For example, a zone at +10 with +11 in summer gives 11 for a summer time.
+            return sTimeZone.GetUtcOffset(DateTime.SpecifyKind(utc, DateTimeKind.Utc)).TotalHours;
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace Galmevo.SPCommon.Reporting
         /// </summary>
         private DateTime ConvertUtcToSiteLocal(DateTime utc)
         {
-            return ConvertUtcToSiteLocal(utc, GetSiteTimeZoneOffset());
+            return ConvertUtcToSiteLocal(utc, GetSiteTimeZoneOffset(utc));
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace Galmevo.SPCommon.Reporting
 
         private string ConvertUtcToSiteLocalString(DateTime utc)
         {
-            double offset = GetSiteTimeZoneOffset();
+            double offset = GetSiteTimeZoneOffset(utc);
             int offsetHours = (int)Math.Truncate(offset);
             // The minutes are made positive for display only; the sign is carried by the hours.
             // For example, 9.5 prints "(UTC+9.30)". Minutes are not zero-padded, so 5.75 prints

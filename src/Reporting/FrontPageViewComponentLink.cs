@@ -354,7 +354,7 @@ namespace Galmevo.SPCommon.Reporting
 		#region TIMEZONE
 		private System.DateTime ConvertUtcToSiteLocal(System.DateTime utc)
 		{
-			return this.ConvertUtcToSiteLocal(utc, this.GetSiteTimeZoneOffset());
+			return this.ConvertUtcToSiteLocal(utc, this.GetSiteTimeZoneOffset(utc));
 		}
 
 		private System.DateTime ConvertUtcToSiteLocal(System.DateTime utc, double offset)
@@ -371,7 +371,7 @@ namespace Galmevo.SPCommon.Reporting
 
 		private string ConvertUtcToSiteLocalString(System.DateTime utc)
 		{
-			double offset = this.GetSiteTimeZoneOffset();
+			double offset = this.GetSiteTimeZoneOffset(utc);
 			int hours = (int)System.Math.Truncate(offset);
 			int minutes = (int)((System.Math.Abs(offset - System.Math.Truncate(offset))) * 60d);
 			System.TimeSpan ts = new System.TimeSpan(hours, minutes, 0);
@@ -381,7 +381,7 @@ namespace Galmevo.SPCommon.Reporting
 			return localDate.ToString("yyyy-MM-dd HH:mm") + string.Format("(UTC{0:+#;-#;0}.{1})", hours, minutes);
 		}
 
-		private double GetSiteTimeZoneOffset()
+		private double GetSiteTimeZoneOffset(System.DateTime utc)
 		{
 			// Falls back to the machine's zone when the site has no time zone or its id is not
 			// found. The lookup exception is swallowed.
@@ -390,9 +390,8 @@ namespace Galmevo.SPCommon.Reporting
 			//First try to get the Timezone offset for the site
 			if(!String.IsNullOrEmpty(_Blast?.BlastHeader?.CosmosSettings?.Site?.TimeZone))
 			{ try { tz = System.TimeZoneInfo.FindSystemTimeZoneById(_Blast?.BlastHeader?.CosmosSettings?.Site?.TimeZone); } catch(System.Exception) { } }
-			// BaseUtcOffset ignores daylight saving, so summer dates are shown at the standard
-			// offset.
-			return tz.BaseUtcOffset.TotalHours;
+			// The offset in force at the given UTC time, so daylight saving is applied.
+			return tz.GetUtcOffset(System.DateTime.SpecifyKind(utc, System.DateTimeKind.Utc)).TotalHours;
 		}
 		#endregion
 	}
