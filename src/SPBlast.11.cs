@@ -118,11 +118,11 @@ namespace Galmevo.SPCommon
 					counts[CountHoleTypes.NOTDRILLED]++;
 					continue;
 				}
-				// NONEBS counts every active hole; the EBS holes are the part of them fired
-				// electronically (the report shows the difference as "other").
-				counts[CountHoleTypes.NONEBS]++;
+				// Each active hole is either fired electronically (EBS) or not (NONEBS, "other").
 				if (hole.ContainsEBS())
 					counts[CountHoleTypes.EBS]++;
+				else
+					counts[CountHoleTypes.NONEBS]++;
 				if (hole.Loading.IsHoleEmpty())
 					counts[CountHoleTypes.DUMMY]++;
 				if (hole.IsPotentialMisfire)

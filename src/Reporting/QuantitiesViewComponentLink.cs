@@ -714,7 +714,7 @@ namespace Galmevo.SPCommon.Reporting
             y += lineHeightDoc;
             tb = gr.DrawString(StrResources.stOther, new RectangleF(tab0, y, largeCellWidth, lineHeightDoc));
             tb.Font = BlastIqBlastReportManager._FrontPageTableFont;
-            tb = gr.DrawString((dictionary[CountHoleTypes.NONEBS] - dictionary[CountHoleTypes.EBS]).ToString(), new RectangleF(tab1, y, largeCellWidth, lineHeightDoc));
+            tb = gr.DrawString(dictionary[CountHoleTypes.NONEBS].ToString(), new RectangleF(tab1, y, largeCellWidth, lineHeightDoc));
             tb.Font = BlastIqBlastReportManager._FrontPageTableFont;
             y += lineHeightDoc;
             tb = gr.DrawString(StrResources.stDummy, new RectangleF(tab0, y, largeCellWidth, lineHeightDoc));
@@ -884,7 +884,7 @@ namespace Galmevo.SPCommon.Reporting
         /// quantity to one decimal.
         /// </summary>
         private string[] DrillingQuantitiesRowFromType(ConsumptionItem con) => 
-            new string[] { UnitsMgr.Convert(con.DrillDiameter, UnitType.HOLE_DIAMETER).ToString(UnitsMgr.IsMetric ? "F0" : "F1"), con.NumHoles.ToString(), con.Quantity.ToString("F1") };
+            new string[] { UnitsMgr.Convert(con.DrillDiameter, UnitType.HOLE_DIAMETER).ToString(UnitsMgr.IsMetric ? "F0" : "F1"), con.NumHoles.ToString(), UnitsMgr.Convert(con.Quantity, UnitType.HOLE_DEPTH).ToString("F1") };
 
         /// <summary>
         /// Returns seven strings matching the columns name, type, dimensions, density, weight,
@@ -1138,6 +1138,7 @@ namespace Galmevo.SPCommon.Reporting
                 while (enumerator.MoveNext())
                 {
                     BaseHole hole = enumerator.Current;
+                    HashSet<string> set = new HashSet<string>();
                     foreach (HoleLoadingDeck deck in hole.Loading.Decks)
                     {
                         string explosiveRID = deck.ExplosiveRID;
@@ -1161,7 +1162,11 @@ namespace Galmevo.SPCommon.Reporting
                             }
                             HoleTypeSummaryRecord record = dictionary[explosiveRID].Find(x => x.holeTypeId == hole.HoleType);
                             record.section = StrResources.stExplosives;
-                            record.numHoles++;
+                            if (!set.Contains(explosiveRID))
+                            {
+                                record.numHoles++;
+                                set.Add(explosiveRID);
+                            }
                             record.quantity += num;
                         }
                     }
