@@ -210,7 +210,7 @@ namespace Galmevo.SPCommon.Reporting
                 if (_MaxDistanceBetweenPoints.ContainsKey(holes[iRow + iCol * NUM_ROWS].Guid))
                 {
                     var distTuple = _MaxDistanceBetweenPoints[holes[iRow + iCol * NUM_ROWS].Guid];
-                    return distTuple.Item1.ToString("F2");
+                    return UnitsMgr.Convert(distTuple.Item1, UnitType.Distance).ToString("F2");
                 }
                 return "??";
             }
