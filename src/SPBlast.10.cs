@@ -862,8 +862,8 @@ namespace Galmevo.SPCommon
                         // Weight tolerances are fractions of the final deck weight. With an
                         // overweight tolerance of 0.1 and a 100 kg deck, a 12 kg difference is out
                         // of tolerance. When both checks are null, weight is never flagged.
-                        if((overwtPCTol.HasValue && weightVar > overwtPCTol * oldDeck.Weight) ||
-                            (underwtPCTol.HasValue && weightVar < underwtPCTol * oldDeck.Weight))
+                        if((overwtPCTol.HasValue && newDeck.Weight - oldDeck.Weight > overwtPCTol * oldDeck.Weight) ||
+                            (underwtPCTol.HasValue && oldDeck.Weight - newDeck.Weight > underwtPCTol * oldDeck.Weight))
                         {
                             // A deck that is out on both length and weight is counted only once,
                             // but its weight variance is still added.

@@ -355,6 +355,12 @@ namespace Galmevo.SPCommon.Tests
 			ad.Length = 8;
 			blast.GetActualLoadingMetrics(out int outOfTolerance, out double lengthVariance, out _);
 			Assert.Equal((2, 2.0), (outOfTolerance, Math.Round(lengthVariance, 6)));
+			// Decks loaded as designed are within a 10 % weight tolerance.
+			blast.SPDesignData.HoleDefaults[holes[2].HoleType].UnderweightPCTolerance = 0.1;
+			actual.Decks[0].Length = 3;
+			ad.Length = 9;
+			blast.GetActualLoadingMetrics(out outOfTolerance, out _, out double weightVariance);
+			Assert.Equal((0, 0.0), (outOfTolerance, weightVariance));
 
 			// Drilling accuracy of the dipped length: in band 1, short 2, long 3, no dip 4.
 			blast.SPDesignData.HoleDefaults[h0.HoleType].UnderdrillTolerance = 0.3;
