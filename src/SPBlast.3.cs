@@ -368,7 +368,8 @@ namespace Galmevo.SPCommon
             }
 
             HoleDesignData holeData;
-            frmDefaultHoleProps.Execute(AppUtils.MainForm, out holeData);
+            if (!frmDefaultHoleProps.Execute(AppUtils.MainForm, out holeData) || holeData == null)
+                return 0;
 
             UndoManager.BeginTransaction(StrResources.stConvertDummyHoles);
             foreach (var selConnPoint in connPointList)
