@@ -248,8 +248,10 @@ namespace Galmevo.SPCommon
                         if (!hole.HasActualChargingData(null))
                         {
                             bool successfulLoading, successfulInit;
-                            // No undo mark is set in this method, even when provUndo is true;
-                            // provUndo is only passed on to the calls below.
+                            // The undo mark is set before ApplyRules when provUndo is true;
+                            // provUndo is also passed on to the calls below.
+                            if (provUndo)
+                                UndoManager.MarkForEditUndo(hole);
                             if (LoadingRules.ApplyRules(hole.Loading, hole, true, true, out successfulLoading, out successfulInit))
                             {
                                 hole.LoadingTemplate.EmptyHole(); // Save template before applying rules.
