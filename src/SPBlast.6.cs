@@ -124,7 +124,7 @@ namespace Galmevo.SPCommon
 
                 // Abandoned and undrilled holes are excused only from the in-hole firing check,
                 // not from the node firing check.
-                if (!lNode.HasFiringEvent(designState) || ((lNode is SPHole) && !hole.IsAbandoned && !hole.NotDrilled && !lNode.HasInHoleFiringEvent()))
+                if (!lNode.HasFiringEvent(designState) || ((lNode is SPHole) && !hole.IsAbandoned && !hole.NotDrilled && !lNode.HasInHoleFiringEvent(designState)))
                 {
                     throw new Exception(Properties.StrResources.stHolesNotFiring);
                 }
@@ -265,7 +265,7 @@ namespace Galmevo.SPCommon
                         }
                     }
                 }
-                if (lNode.ContainsEBS() && (lNode.NextValue != 0))
+                if (lNode.ContainsEBS(designState) && (lNode.NextValue != 0))
                 {
                     stb1.AppendLine(string.Join(",", new string[] { lNode.NextValue.ToString(cu), t.ToString("f", cu), t.ToString("f", cu) }));
                 }
