@@ -157,6 +157,7 @@ namespace Galmevo.SPCommon
 				}
 
 				for (var surfID = SPSurfaceType.SURF_STRATA1; surfID <= (SPSurfaceType)maxID; surfID++) {
+					if (surfID > SPSurfaceType.SURF_STRATA12 && surfID < SPSurfaceType.SURF_STRATA13) continue;
 					List<T3DVector> pts = GetPoints (surfID);
 
 					// At least four points are needed before a surface is built; strata with fewer
