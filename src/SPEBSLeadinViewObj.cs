@@ -195,10 +195,11 @@ namespace Galmevo.SPCommon
         }
 
         /// <summary>
-        /// Assumes Node is set; unlike the drawing methods there is no null check here.
+        /// Like the drawing methods, a lead-in without a node adds nothing to the extents.
         /// </summary>
         public override void GetExtents(T3DRectPrism rect)
         {
+            if (_Leadin.Node == null) return;
             rect.Include(_Leadin.Node.Coords);
         }
 
