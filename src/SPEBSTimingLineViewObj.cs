@@ -386,8 +386,8 @@ namespace Galmevo.SPCommon
                 GL.Vertex3(angle2Vec.X - base.glControl.Origin.X, angle2Vec.Y - base.glControl.Origin.Y, angle2Vec.Z - base.glControl.Origin.Z);
                 base.glControl.DrawGrip(angle2Vec, base.Entity.Layer.Locked);
                 // FocusedGrip indexes CoordsList directly; a focused arm grip (index Count or
-                // above) would be out of range here.
-                if (_TimingLine.FocusedGrip > -1)
+                // above) gets no highlight here.
+                if (_TimingLine.FocusedGrip > -1 && _TimingLine.FocusedGrip < _TimingLine.CoordsList.Count)
                 {
                     GL.Color3(Color.Blue);
                     GL.LineWidth(1f);
