@@ -322,6 +322,9 @@ namespace Galmevo.SPCommon
                 }
                 else if (_Hole.IsAbandoned || _Hole.NotDrilled)
                 {
+                    drawLabel &= glControl.WorldToGLScreen(_Hole.Coords, out scrPt);
+                    if (drawLabel)
+                        scrPt.Offset(0, radiusPixels - 5);
                     notDone = true;
                 }
                 
