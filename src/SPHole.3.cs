@@ -69,9 +69,9 @@ namespace Galmevo.SPCommon
             else
             {
                 End.SubVector(_Coords);
-                // Unlike AddBoreTrakData this has no guard, so a zero length or a ratio above 1
-                // yields NaN or infinity.
-                MeasuredAngle = Math.Asin(Math.Sqrt(End.X * End.X + End.Y * End.Y) / (double)MeasuredLength);
+                // As in AddBoreTrakData, a zero length or a ratio above 1 gives an angle of 0.
+                double ratio = Math.Sqrt(End.X * End.X + End.Y * End.Y) / (double)MeasuredLength;
+                MeasuredAngle = Math.Abs(ratio) <= 1 ? Math.Asin(ratio) : 0;
                 MeasuredBearing = (Math.PI / 2) - Math.Atan2(End.Y, End.X);
             }
 
