@@ -856,7 +856,7 @@ namespace Galmevo.SPCommon
 
 				// The legend's height is added to the running offset so the next legend draws
 				// above this one.
-				leftTopLegendOffset += System.Convert.ToInt32( Math.Max( rightBlock.Items.Count, leftBlock.Items.Count ) + 2 * size.Height ) + 20;
+				leftTopLegendOffset += System.Convert.ToInt32( ( Math.Max( rightBlock.Items.Count, leftBlock.Items.Count ) + 2 ) * size.Height ) + 20;
 			}
 			catch ( Exception ex )
 			{
