@@ -29,7 +29,7 @@ namespace Galmevo.SPCommon
         {
             // Frozen layers are left out of picking, and nothing is added when the node projects
             // off screen.
-            if (!_Leadin.Layer.Frozen && glControl.WorldToGLScreen(_Leadin.Node.Coords.X, _Leadin.Node.Coords.Y, _Leadin.Node.Coords.Z, out Point rectPoint))
+            if (_Leadin.Node != null && !_Leadin.Layer.Frozen && glControl.WorldToGLScreen(_Leadin.Node.Coords.X, _Leadin.Node.Coords.Y, _Leadin.Node.Coords.Z, out Point rectPoint))
             {
                 // Sizes come from the current font: the tip depth is a quarter of the width of
                 // "fg" and the box height is its text height, so the tag scales with the font.
