@@ -161,7 +161,7 @@ namespace Galmevo.SPCommon
 					{
 						GL.Vertex3(glControl.WorldToVector3(_Hole.GetPointDownHole(j, true)));
 					}
-					if (Math.Abs(j - _Hole.Charges[i].EndDepth) > 0.1)
+					if (Math.Abs((j - .5) - _Hole.Charges[i].EndDepth) > 0.1)
 					{
 						GL.Vertex3(glControl.WorldToVector3(_Hole.GetPointDownHole(_Hole.Charges[i].EndDepth, true)));
 					}
@@ -183,7 +183,7 @@ namespace Galmevo.SPCommon
 					{
 						GL.Vertex3(glControl.WorldToVector3(_Hole.GetPointDownHole(i, true)));
 					}
-					if (Math.Abs(i - deck.DeckEnd) > 0.1)
+					if (Math.Abs((i - .5) - deck.DeckEnd) > 0.1)
 					{
 						GL.Vertex3(glControl.WorldToVector3(_Hole.GetPointDownHole(deck.DeckEnd, true)));
 					}
