@@ -883,9 +883,9 @@ namespace Galmevo.SPCommon {
    for (int i = 0; i < _Mesh.TextureOffsets.Count; i++) {
     GL.BindTexture(TextureTarget.Texture2D, _ImageTextureId[i]);
     // TextureOffsets holds the first triangle index for each texture. Each texture draws up to the
-    // next offset, and the last one draws Triangles.Length - 1 - offset. For example, offsets {0,
-    // 10} with 25 triangles give 10 and 14.
-    int triCount = (i == (_Mesh.TextureOffsets.Count - 1)) ? _Mesh.Triangles.Length - 1 - _Mesh.TextureOffsets[i] : _Mesh.TextureOffsets[i + 1] - _Mesh.TextureOffsets[i];
+    // next offset, and the last one draws Triangles.Length - offset. For example, offsets {0,
+    // 10} with 25 triangles give 10 and 15.
+    int triCount = (i == (_Mesh.TextureOffsets.Count - 1)) ? _Mesh.Triangles.Length - _Mesh.TextureOffsets[i] : _Mesh.TextureOffsets[i + 1] - _Mesh.TextureOffsets[i];
     // The last argument is a byte offset into the bound element buffer, so the triangle index is
     // multiplied by the ObjTriangle size.
     GL.DrawElements(PrimitiveType.Triangles, triCount * 3, DrawElementsType.UnsignedInt, _Mesh.TextureOffsets[i] * System.Runtime.InteropServices.Marshal.SizeOf(typeof(ObjTriangle)));
