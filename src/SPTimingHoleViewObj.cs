@@ -79,7 +79,7 @@ namespace Galmevo.SPCommon
                     Rectangle lTestBounds = new Rectangle(lPt.X - HOLE_RADIUS, lPt.Y - HOLE_RADIUS, HOLE_RADIUS * 2, HOLE_RADIUS * 2);
                     glControl.DrawSelectionRectangle(lTestBounds);
                 }
-                if (_VisibilityOptions.Contains(SPHoleVisibilityType.HoleDesignTrack) || Blast.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.HoleDesignTrack))
+                if (_VisibilityOptions.Contains(SPHoleVisibilityType.HoleDesignTrack) || (Blast != null && Blast.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.HoleDesignTrack)))
                 {
                     T3DVector lPt2;
                     GL.Begin(PrimitiveType.LineStrip);
