@@ -29,9 +29,9 @@ namespace Galmevo.SPCommon
 
         public override void OnClick()
         {
-            // The window is created once and reused on later clicks, until Closing or ClearProject
-            // drops it.
-            _Workbox = _Workbox ?? new frmVolumeOverview();
+            // The window is created once and reused on later clicks, until it is closed or Closing
+            // or ClearProject drops it.
+            if (_Workbox == null || _Workbox.IsDisposed) _Workbox = new frmVolumeOverview();
             _Workbox.Owner = Adapa.WinForms.AppUtils.MainForm;
             _Workbox.Show();
         }
