@@ -59,11 +59,14 @@ namespace Galmevo.SPCommon
         }
 
         /// <summary>
-        /// Relies on OnClick having created the wizard before any selection change arrives.
+        /// Passes the selection change on to the wizard once OnClick has created it.
         /// </summary>
         protected override void SelectionChanged()
         {
-            ((frmVolumeWizard)_Workbox).UpdateSelection();
+            if (_Workbox != null)
+            {
+                ((frmVolumeWizard)_Workbox).UpdateSelection();
+            }
         }
     }
 }
