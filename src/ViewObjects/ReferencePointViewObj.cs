@@ -107,7 +107,8 @@ namespace Galmevo.SPCommon.ViewObjects
             // Line polygon mode draws the circle as an outline. The mode is not restored
             // afterwards.
             GL.PolygonMode(MaterialFace.FrontAndBack, PolygonMode.Line);
-            glControl.DrawWorldCircle(glControl.WorldToVector3(_Point.Coords), RADIUS);
+            T3DVector center = _Point.Coords + offset;
+            glControl.DrawWorldCircle(glControl.WorldToVector3(center), RADIUS);
 
             // The vertical line crosses the circle from 1.4 to -1.2 radii. The two short side
             // ticks run from 1.0 to 1.2 radii each side.
@@ -117,16 +118,15 @@ namespace Galmevo.SPCommon.ViewObjects
 
             GL.Begin(PrimitiveType.Lines);
             {
-                // Only the passed offset is ignored on this path. Drag and grip-0 stretch draw at
-                // the stored position.
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line1.x1, line1.y1)));
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line1.x2, line1.y2)));
+                // Drag and grip-0 stretch draw at the stored position moved by the passed offset.
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line1.x1, line1.y1)));
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line1.x2, line1.y2)));
 
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line2.x1, line2.y1)));
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line2.x2, line2.y2)));
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line2.x1, line2.y1)));
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line2.x2, line2.y2)));
 
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line3.x1, line3.y1)));
-                GL.Vertex3(glControl.WorldToVector3(_Point.Coords + transPt(line3.x2, line3.y2)));
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line3.x1, line3.y1)));
+                GL.Vertex3(glControl.WorldToVector3(center + transPt(line3.x2, line3.y2)));
             }
             GL.End();
 
