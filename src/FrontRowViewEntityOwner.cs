@@ -250,7 +250,7 @@ namespace Galmevo.SPCommon
 					else
 						gr.DrawLine(p, viewport.WorldToRect(hole.Coords, rect), viewport.WorldToRect(hole.ToePt, rect));
 
-					// #285 Draw charges
+					// Draw charges
 					if (hole.Charges.Length > 0)
 					{
 						// Charges reuse the same pen, so the track must be drawn before this. From
@@ -270,7 +270,7 @@ namespace Galmevo.SPCommon
 				}
 			}
 
-			// #335 Render text emulation data
+			// Render text emulation data
             var blue = Color.Blue;
 			// The label is drawn after the pen is disposed and uses its own blue-on-white colours.
 			// It does not depend on the layer colour.

@@ -581,7 +581,6 @@ namespace Galmevo.SPCommon
         ///     The Cooridinate system that the x,y information should be returned as.
         /// </param>
         /// <returns>IREDES Hole</returns>
-        /// <remarks>SH_400_SHOTPLUS_51.docx - REQU-56: Export Improvements</remarks>
         public override DRHoleType HoleToIredesHole(BaseHole aHole, DocumentVersion version, ExportCoordinateSystem exportCoordinateSystem = ExportCoordinateSystem.YXZ)
         {
             DRHoleType iredesHole = new DRHoleType();

@@ -106,7 +106,7 @@ namespace Galmevo.SPCommon
 
         public override void DrawForPicking()
         {
-            // Fix for #103105, where hole is not present, draw circle has Stack overflow error
+            // Where the hole is not present, drawing its circle overflows the stack
             if (Blast == null)
             {
                 return;
@@ -125,7 +125,7 @@ namespace Galmevo.SPCommon
                 glControl.DrawSelectionRectangle(r);
             }
 
-            // Fix for #103105, where hole is not present, draw circle has Stack overflow error
+            // Where the hole is not present, drawing its circle overflows the stack
             if (Blast.HoleVisibilityMgr.IsVisible(SPHoleVisibilityType.HoleDesignTrack) && _Hole.DesignCoords != null && _Hole.DesignToe != null)
             {
                 GL.Begin(PrimitiveType.LineStrip);

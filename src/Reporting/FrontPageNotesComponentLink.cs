@@ -230,7 +230,7 @@ namespace Galmevo.SPCommon.Reporting
             // 5.5 gives 5 h 30 m, and -3.5 gives -3 h -30 m, which is -3:30.
             int offsetHours = (int)Math.Truncate(offset);
             int offsetMins = (int)((offset - Math.Truncate(offset)) * 60);
-            var customTimeZone = TimeZoneInfo.CreateCustomTimeZone("id", new TimeSpan(offsetHours, offsetMins, 0), "localTimeZone", "localTimeZone"); //Create a custom time zone corresponding to the formula given CM-4388
+            var customTimeZone = TimeZoneInfo.CreateCustomTimeZone("id", new TimeSpan(offsetHours, offsetMins, 0), "localTimeZone", "localTimeZone"); //Create a custom time zone with the given offset
             return TimeZoneInfo.ConvertTimeFromUtc(utc, customTimeZone);
         }
 
@@ -242,7 +242,7 @@ namespace Galmevo.SPCommon.Reporting
             // For example, 9.5 prints "(UTC+9.30)". Minutes are not zero-padded, so 5.75 prints
             // "(UTC+5.45)", and an offset of 0 prints "(UTC0.0)".
             int offsetMins = (int)Math.Abs((offset - Math.Truncate(offset)) * 60);
-            var customTimeZone = TimeZoneInfo.CreateCustomTimeZone("id", new TimeSpan(offsetHours, offsetMins, 0), "localTimeZone", "localTimeZone"); //Create a custom time zone corresponding to the formula given CM-4388
+            var customTimeZone = TimeZoneInfo.CreateCustomTimeZone("id", new TimeSpan(offsetHours, offsetMins, 0), "localTimeZone", "localTimeZone"); //Create a custom time zone with the given offset
             // The text shows the converted local time, followed by the site offset in brackets.
             return ConvertUtcToSiteLocal(utc).ToString("yyyy-MM-dd HH:mm") + string.Format("(UTC{0:+#;-#;0}.{1})", offsetHours, offsetMins);
         }
