@@ -455,14 +455,14 @@ namespace Galmevo.SPCommon
 					double nominalTime = hole.NominalTime;
 					double variance = hole.Variance;
 					InitPointInfo[] sectionInitInfo;
-					double value1;
-					double value2;
-					double value3;
-					double value4;
+					double firstInitTime;
+					double lastInitTime;
+					double ebsDelayTime;
+					double maxInholeDelay;
 					int count;
 					// The hole's timing fields are copied into locals and passed by ref, so
 					// checking a design state recalculates charges without changing the hole.
-					BaseHole.CalcInholeTiming(holeLoading, hole.HasIntercepts(), hole.HorizonProgramState, ref meanTime, ref nominalTime, ref variance, out charges, out sectionInitInfo, out value1, out value2, out value3, out value4, out count);
+					BaseHole.CalcInholeTiming(holeLoading, hole.HasIntercepts(), hole.HorizonProgramState, ref meanTime, ref nominalTime, ref variance, out charges, out sectionInitInfo, out firstInitTime, out lastInitTime, out ebsDelayTime, out maxInholeDelay, out count);
 				}
 				if (charges.Length > SPVibServerMgr.MAX_DECKS)
 				{

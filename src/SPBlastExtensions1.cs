@@ -66,11 +66,11 @@ namespace Galmevo.SPCommon
             RPTConsumption item = null;
             RMConsumption consumption = new RMConsumption();
             UpdateConsumption(consumption, selectedOnly);
-            foreach (var item1 in consumption.Consumption.Values)
+            foreach (var con in consumption.Consumption.Values)
             {
-                if (OutcomeResourcesHasItem(item1.Resource))
+                if (OutcomeResourcesHasItem(con.Resource))
                 {
-                    item = MakeRPTConsumption(item1, _BlastOutcomes.Resources);
+                    item = MakeRPTConsumption(con, _BlastOutcomes.Resources);
                     if (item != null)
                         ((List<RPTConsumption>)dataItems).Add(item);
                 }

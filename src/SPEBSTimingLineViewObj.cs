@@ -289,9 +289,9 @@ namespace Galmevo.SPCommon
                 tCopyList.Reverse();
             }
             GL.Begin(PrimitiveType.LineStrip);
-            foreach (T3DVector item2 in tCopyList)
+            foreach (T3DVector pt in tCopyList)
             {
-                GL.Vertex3(item2.X - base.glControl.Origin.X, item2.Y - base.glControl.Origin.Y, item2.Z - base.glControl.Origin.Z);
+                GL.Vertex3(pt.X - base.glControl.Origin.X, pt.Y - base.glControl.Origin.Y, pt.Z - base.glControl.Origin.Z);
             }
             GL.End();
             base.glControl.Prepare2DGraphics();

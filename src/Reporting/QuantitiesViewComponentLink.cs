@@ -527,13 +527,13 @@ namespace Galmevo.SPCommon.Reporting
             string[] groupRow = null;
             // Initiating systems not sold by length, sorted by name, Nom1 and unit length. The
             // grouping below depends on this order.
-            foreach (ConsumptionItem item2 in consumption.Consumption.Values
+            foreach (ConsumptionItem con in consumption.Consumption.Values
                 .Where(x => (x.Resource != null) && (x.Resource is ISResource) && !(x.Resource as ISResource).SoldByLength())
                 .OrderBy(x => x.Resource.Name)
                 .ThenBy(x => (x.Resource as ISResource).Nom1)
                 .ThenBy(x => (x.Resource as ISResource).UnitLength))
             {
-                ISResource resource = item2.Resource as ISResource;
+                ISResource resource = con.Resource as ISResource;
                 if (resource.SoldInLengths())
                 {
                     string rIDNoPack = resource.GetRIDNoPack();
@@ -546,7 +546,7 @@ namespace Galmevo.SPCommon.Reporting
                         // The group row comes from the two-argument overload. It holds the name,
                         // Nom1/DelayNum, the "all" label in the lead length column, and the total
                         // count over every item with the same pack-less RID.
-                        groupRow = this.InitSysQuantitiesRowFromType(consumption, item2);
+                        groupRow = this.InitSysQuantitiesRowFromType(consumption, con);
                         if (groupRow.Length != 0)
                         {
                             this.CheckIncrementY(ref y, lineHeightDoc, clientPageSize, ref drawRect);
@@ -576,8 +576,8 @@ namespace Galmevo.SPCommon.Reporting
                     groupRow = null;
                     groupPrinted = false;
                 }
-                string[] strArray3 = this.InitSysQuantitiesRowFromType(item2);
-                if (strArray3.Length != 0)
+                string[] row = this.InitSysQuantitiesRowFromType(con);
+                if (row.Length != 0)
                 {
                     // When a page break falls inside a length group, the name and Nom1/delay cells
                     // of the group row are drawn again at the top of the new page so the
@@ -599,9 +599,9 @@ namespace Galmevo.SPCommon.Reporting
                     // Rows under a printed group header start at column 2 and show only lead
                     // length and count, since the header carries the first two columns. Items
                     // outside a group start at column 0 and print all four cells.
-                    for (int j = groupPrinted ? 2 : 0; j < strArray3.Length; j++)
+                    for (int j = groupPrinted ? 2 : 0; j < row.Length; j++)
                     {
-                        tb = gr.DrawString(strArray3[j], new RectangleF(tab0 + (j * cellWidth), y, cellWidth, lineHeightDoc));
+                        tb = gr.DrawString(row[j], new RectangleF(tab0 + (j * cellWidth), y, cellWidth, lineHeightDoc));
                         if (j == 0)
                         {
                             tb.HorzAlignment = HorzAlignment.Near;
@@ -631,18 +631,18 @@ namespace Galmevo.SPCommon.Reporting
             tb.VertAlignment = VertAlignment.Center;
             y += lineHeightDoc;
             // Initiating systems sold by length, one row per item.
-            foreach (ConsumptionItem item3 in consumption.Consumption.Values
+            foreach (ConsumptionItem con in consumption.Consumption.Values
                 .Where(x => (x.Resource != null) && (x.Resource is ISResource) && (x.Resource as ISResource).SoldByLength())
                 .OrderBy(x => x.Resource.Name))
             {
-                string[] strArray4 = this.InitSysQuantitiesRowFromType(item3);
-                if (strArray4.Length != 0)
+                string[] row = this.InitSysQuantitiesRowFromType(con);
+                if (row.Length != 0)
                 {
                     this.CheckIncrementY(ref y, lineHeightDoc, clientPageSize, ref drawRect);
                     int index = 0;
-                    while (index < strArray4.Length)
+                    while (index < row.Length)
                     {
-                        tb = gr.DrawString(strArray4[index], new RectangleF(tab0 + (index * cellWidth), y, cellWidth, lineHeightDoc));
+                        tb = gr.DrawString(row[index], new RectangleF(tab0 + (index * cellWidth), y, cellWidth, lineHeightDoc));
                         tb.Font = BlastIqBlastReportManager._FrontPageTableFont;
                         if (index == 0)
                         {
@@ -677,17 +677,17 @@ namespace Galmevo.SPCommon.Reporting
             tb.VertAlignment = VertAlignment.Center;
             y += lineHeightDoc;
             // Items with no resource are drilling entries, listed by increasing diameter.
-            foreach (ConsumptionItem item4 in consumption.Consumption.Values
+            foreach (ConsumptionItem con in consumption.Consumption.Values
                 .Where(x => x.Resource == null)
                 .OrderBy(x => x.DrillDiameter))
             {
-                string[] strArray5 = this.DrillingQuantitiesRowFromType(item4);
-                if (strArray5.Length != 0)
+                string[] row = this.DrillingQuantitiesRowFromType(con);
+                if (row.Length != 0)
                 {
-                    for (int k = 0; k < strArray5.Length; k++)
+                    for (int k = 0; k < row.Length; k++)
                     {
                         this.CheckIncrementY(ref y, lineHeightDoc, clientPageSize, ref drawRect);
-                        tb = gr.DrawString(strArray5[k], new RectangleF(tab0 + (k * cellWidth), y, cellWidth, lineHeightDoc));
+                        tb = gr.DrawString(row[k], new RectangleF(tab0 + (k * cellWidth), y, cellWidth, lineHeightDoc));
                         tb.Font = BlastIqBlastReportManager._FrontPageTableFont;
                         tb.HorzAlignment = HorzAlignment.Center;
                     }
@@ -828,9 +828,8 @@ namespace Galmevo.SPCommon.Reporting
             string selectorRid = iSResource.GetRIDNoPack();
             // Totals every initiating system item that has the same pack-less RID, e.g. quantities
             // 20 and 15 give 35. The int cast drops any fractional part of the sum.
-            int num = (int) consumption.Consumption.Values.Where<ConsumptionItem>(x => (x.Resource != null) && ((x.Resource is ISResource) && (x.Resource.GetRIDNoPack() == selectorRid))).Sum<ConsumptionItem>(x => x.Quantity);
-            object[] objArray1 = new object[] { iSResource.Nom1, iSResource.DelayNum };
-            return new string[] { iSResource.Name, string.Format("{0}/{1}", objArray1), StrResources.stAll, num.ToString() };
+            int count = (int) consumption.Consumption.Values.Where<ConsumptionItem>(x => (x.Resource != null) && ((x.Resource is ISResource) && (x.Resource.GetRIDNoPack() == selectorRid))).Sum<ConsumptionItem>(x => x.Quantity);
+            return new string[] { iSResource.Name, string.Format("{0}/{1}", iSResource.Nom1, iSResource.DelayNum), StrResources.stAll, count.ToString() };
         }
 
         /// <summary>
@@ -853,14 +852,12 @@ namespace Galmevo.SPCommon.Reporting
                 case 4:
                 case 9:
                 {
-                    object[] objArray1 = new object[] { resource.Nom1, resource.DelayNum };
-                    return new string[] { resource.Name, string.Format("{0}/{1}", objArray1), UnitsMgr.Convert(resource.UnitLength, UnitType.HOLE_DEPTH).ToString("F1"), con.Quantity.ToString() };
+                    return new string[] { resource.Name, string.Format("{0}/{1}", resource.Nom1, resource.DelayNum), UnitsMgr.Convert(resource.UnitLength, UnitType.HOLE_DEPTH).ToString("F1"), con.Quantity.ToString() };
                 }
                 // Tie type 2 shows Nom1/Nom2 in place of Nom1/DelayNum.
                 case 2:
                 {
-                    object[] objArray2 = new object[] { resource.Nom1, resource.Nom2 };
-                    return new string[] { resource.Name, string.Format("{0}/{1}", objArray2), UnitsMgr.Convert(resource.UnitLength, UnitType.HOLE_DEPTH).ToString("F1"), con.Quantity.ToString() };
+                    return new string[] { resource.Name, string.Format("{0}/{1}", resource.Nom1, resource.Nom2), UnitsMgr.Convert(resource.UnitLength, UnitType.HOLE_DEPTH).ToString("F1"), con.Quantity.ToString() };
                 }
                 case 13:
                     return new string[] { resource.Name, "", UnitsMgr.Convert(resource.UnitLength, UnitType.HOLE_DEPTH).ToString("F1"), con.Quantity.ToString() };
@@ -948,57 +945,57 @@ namespace Galmevo.SPCommon.Reporting
             BaseResource resource = con.Resource;
             if (resource is ExplResource)
             {
-                ExplResource resource3 = resource as ExplResource;
+                ExplResource expl = resource as ExplResource;
                 if (con.Type == RMConsumptionType.RMCONS_PACK)
                 {
-                    return new string[] { resource3.PackName, con.Quantity.ToString() + " " + StrResources.stItems, UnitsMgr.DisplayStrWithUnits(con.PackWeight, UnitType.HOLE_MASS, "f2") };
+                    return new string[] { expl.PackName, con.Quantity.ToString() + " " + StrResources.stItems, UnitsMgr.DisplayStrWithUnits(con.PackWeight, UnitType.HOLE_MASS, "f2") };
                 }
                 if (con.Type == RMConsumptionType.RMCONS_DENSITY)
                 {
-                    return new string[] { resource3.PackName, resource3.Density.ToString("f2") + " g/cc", UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.WEIGHT, "f1") };
+                    return new string[] { expl.PackName, expl.Density.ToString("f2") + " g/cc", UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.WEIGHT, "f1") };
                 }
                 if (con.Type == RMConsumptionType.RMCONS_REELOFF)
                 {
-                    return new string[] { resource3.PackName, StrResources.stReelOff, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_DEPTH, "f1") };
+                    return new string[] { expl.PackName, StrResources.stReelOff, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_DEPTH, "f1") };
                 }
                 if (con.Type == RMConsumptionType.RMCONS_VOLUME)
                 {
-                    return new string[] { resource3.PackName, StrResources.stBulk, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_VOLUME, "f1") };
+                    return new string[] { expl.PackName, StrResources.stBulk, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_VOLUME, "f1") };
                 }
             }
             if (resource is ISResource)
             {
                 // Delay label: Nom1 25 with DelayNum 3 gives "25 ms #3". Tie type 14 uses Abbrev
                 // in place of the delay number.
-                string str = (resource as ISResource).Nom1.ToString("f0") + " ms #" + (resource as ISResource).DelayNum;
+                string delay = (resource as ISResource).Nom1.ToString("f0") + " ms #" + (resource as ISResource).DelayNum;
                 if ((resource as ISResource).TieType == 14)
                 {
-                    str = (resource as ISResource).Nom1.ToString("f0") + " ms #" + resource.Abbrev;
+                    delay = (resource as ISResource).Nom1.ToString("f0") + " ms #" + resource.Abbrev;
                 }
-                ISResource resource4 = resource as ISResource;
+                ISResource isResource = resource as ISResource;
                 if (con.Type == RMConsumptionType.RMCONS_LENGTH)
                 {
-                    return new string[] { resource4.Name, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_DEPTH, "f1"), "" };
+                    return new string[] { isResource.Name, UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_DEPTH, "f1"), "" };
                 }
                 if (con.Type == RMConsumptionType.RMCONS_NONE)
                 {
-                    if (((((resource4.TieType == 1) || (resource4.TieType == 2)) || (resource4.TieType == 3)) || ((resource4.TieType == 4) || (resource4.TieType == 13))) || (resource4.TieType == 14))
+                    if (((((isResource.TieType == 1) || (isResource.TieType == 2)) || (isResource.TieType == 3)) || ((isResource.TieType == 4) || (isResource.TieType == 13))) || (isResource.TieType == 14))
                     {
                         // Count plus unit length in brackets, while tie type 14 shows the count
                         // alone. A " +" suffix marks items whose consumption has Error set.
-                        string str2 = con.IntQuantity.ToString() + " (" + UnitsMgr.DisplayStrWithUnits(resource4.UnitLength, UnitType.HOLE_DEPTH, "f1") + ")";
-                        if (resource4.TieType == 14)
+                        string quantity = con.IntQuantity.ToString() + " (" + UnitsMgr.DisplayStrWithUnits(isResource.UnitLength, UnitType.HOLE_DEPTH, "f1") + ")";
+                        if (isResource.TieType == 14)
                         {
-                            str2 = con.IntQuantity.ToString();
+                            quantity = con.IntQuantity.ToString();
                         }
                         if (con.Error)
                         {
-                            str2 = str2 + " +";
+                            quantity = quantity + " +";
                         }
                         // Tie type 13 gets no delay label.
-                        return new string[] { resource4.Name, (resource4.TieType == 13) ? "" : str, str2 };
+                        return new string[] { isResource.Name, (isResource.TieType == 13) ? "" : delay, quantity };
                     }
-                    return new string[] { resource4.Name, resource4.Nom1.ToString("f0") + " ms", con.Quantity.ToString() + " " + StrResources.stItems };
+                    return new string[] { isResource.Name, isResource.Nom1.ToString("f0") + " ms", con.Quantity.ToString() + " " + StrResources.stItems };
                 }
             }
             if (resource != null)
@@ -1047,25 +1044,25 @@ namespace Galmevo.SPCommon.Reporting
             }
             if (resource is ISResource)
             {
-                ISResource resource2 = resource as ISResource;
+                ISResource isResource = resource as ISResource;
                 if (con.Type == RMConsumptionType.RMCONS_LENGTH)
                 {
                     return UnitsMgr.DisplayStrWithUnits(con.Quantity, UnitType.HOLE_DEPTH, "f1");
                 }
                 if (con.Type == RMConsumptionType.RMCONS_NONE)
                 {
-                    if (((((resource2.TieType == 1) || (resource2.TieType == 2)) || (resource2.TieType == 3)) || ((resource2.TieType == 4) || (resource2.TieType == 13))) || (resource2.TieType == 14))
+                    if (((((isResource.TieType == 1) || (isResource.TieType == 2)) || (isResource.TieType == 3)) || ((isResource.TieType == 4) || (isResource.TieType == 13))) || (isResource.TieType == 14))
                     {
-                        string str2 = con.IntQuantity.ToString() + " (" + UnitsMgr.DisplayStrWithUnits(resource2.UnitLength, UnitType.HOLE_DEPTH, "f1") + ")";
-                        if (resource2.TieType == 14)
+                        string quantity = con.IntQuantity.ToString() + " (" + UnitsMgr.DisplayStrWithUnits(isResource.UnitLength, UnitType.HOLE_DEPTH, "f1") + ")";
+                        if (isResource.TieType == 14)
                         {
-                            str2 = con.IntQuantity.ToString();
+                            quantity = con.IntQuantity.ToString();
                         }
                         if (con.Error)
                         {
-                            str2 = str2 + " +";
+                            quantity = quantity + " +";
                         }
-                        return str2;
+                        return quantity;
                     }
                     return (con.Quantity.ToString() + " " + StrResources.stItems);
                 }
@@ -1145,7 +1142,7 @@ namespace Galmevo.SPCommon.Reporting
                         // Air decks are left out of the explosives table.
                         if (!string.Equals(explosiveRID, ExplResource.RID_AIR))
                         {
-                            double num = deck.ExplWeight();
+                            double weight = deck.ExplWeight();
                             if (!dictionary.ContainsKey(explosiveRID))
                             {
                                 List<HoleTypeSummaryRecord> list = new List<HoleTypeSummaryRecord>();
@@ -1167,7 +1164,7 @@ namespace Galmevo.SPCommon.Reporting
                                 record.numHoles++;
                                 set.Add(explosiveRID);
                             }
-                            record.quantity += num;
+                            record.quantity += weight;
                         }
                     }
                 }
