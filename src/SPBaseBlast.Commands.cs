@@ -261,7 +261,7 @@ namespace Galmevo.SPCommon
                 // Only the ties inside the given harness are retargeted: SPTie links whose two
                 // ends are harness connection points and whose cord resource has tie type 8. Other
                 // ties keep their selector.
-                if (tie is SPTie && (tie as SPTie).Selector != null && (tie as SPTie).Selector.CordResource != null && (tie as SPTie).Selector.CordResource.TieType == 8 && tie.Node1 is SPHarnessConnectionPoint && tie.Node2 is SPHarnessConnectionPoint && tie.Node1.Group == harness)
+                if (tie is SPTie && (tie as SPTie).Selector != null && (tie as SPTie).Selector.CordResource != null && (tie as SPTie).Selector.CordResource.TieType == ISResource.TIE_CORD && tie.Node1 is SPHarnessConnectionPoint && tie.Node2 is SPHarnessConnectionPoint && tie.Node1.Group == harness)
                 {
                     (tie as SPTie).Selector = Resources.GetSelector(cordRes.GetRID());
                 }

@@ -155,19 +155,19 @@ namespace Galmevo.SPCommon
                 // length, and every other initiation system by count. A TieType of 2 is tested
                 // before SurfaceOnly, so such an item always gets the two-delay name, even if it
                 // is also surface-only.
-                if (is_.TieType == 8)
+                if (is_.TieType == ISResource.TIE_CORD)
                 {
                     rptitem.Name = is_.Name;
                     rptitem.ItemSubType = "CORD";
                     rptitem.AmountDesign = UnitsMgr.Convert(item.Quantity, UnitType.LENGTH);
                 }
-                else if (is_.TieType == 5)
+                else if (is_.TieType == ISResource.TIE_WIRE)
                 {
                     rptitem.Name = is_.Name;
                     rptitem.ItemSubType = "WIRE";
                     rptitem.AmountDesign = UnitsMgr.Convert(item.Quantity, UnitType.LENGTH);
                 }
-                else if (is_.TieType == 2)
+                else if (is_.TieType == ISResource.TIE_DUAL)
                 {
                     rptitem.Name = string.Format("{0} {1}/{2}ms", is_.PackName, is_.Nom1, is_.Nom2);
                     rptitem.ItemSubType = "DELAY2";

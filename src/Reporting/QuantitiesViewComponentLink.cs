@@ -979,7 +979,7 @@ namespace Galmevo.SPCommon.Reporting
                 }
                 if (con.Type == RMConsumptionType.RMCONS_NONE)
                 {
-                    if (((((isResource.TieType == 1) || (isResource.TieType == 2)) || (isResource.TieType == 3)) || ((isResource.TieType == 4) || (isResource.TieType == 13))) || (isResource.TieType == 14))
+                    if (((((isResource.TieType == ISResource.TIE_INHOLE) || (isResource.TieType == ISResource.TIE_DUAL)) || (isResource.TieType == 3)) || ((isResource.TieType == ISResource.TIE_PYRO_DET) || (isResource.TieType == ISResource.TIE_EBS))) || (isResource.TieType == 14))
                     {
                         // Count plus unit length in brackets, while tie type 14 shows the count
                         // alone. A " +" suffix marks items whose consumption has Error set.
@@ -993,7 +993,7 @@ namespace Galmevo.SPCommon.Reporting
                             quantity = quantity + " +";
                         }
                         // Tie type 13 gets no delay label.
-                        return new string[] { isResource.Name, (isResource.TieType == 13) ? "" : delay, quantity };
+                        return new string[] { isResource.Name, (isResource.TieType == ISResource.TIE_EBS) ? "" : delay, quantity };
                     }
                     return new string[] { isResource.Name, isResource.Nom1.ToString("f0") + " ms", con.Quantity.ToString() + " " + StrResources.stItems };
                 }
@@ -1051,7 +1051,7 @@ namespace Galmevo.SPCommon.Reporting
                 }
                 if (con.Type == RMConsumptionType.RMCONS_NONE)
                 {
-                    if (((((isResource.TieType == 1) || (isResource.TieType == 2)) || (isResource.TieType == 3)) || ((isResource.TieType == 4) || (isResource.TieType == 13))) || (isResource.TieType == 14))
+                    if (((((isResource.TieType == ISResource.TIE_INHOLE) || (isResource.TieType == ISResource.TIE_DUAL)) || (isResource.TieType == 3)) || ((isResource.TieType == ISResource.TIE_PYRO_DET) || (isResource.TieType == ISResource.TIE_EBS))) || (isResource.TieType == 14))
                     {
                         string quantity = con.IntQuantity.ToString() + " (" + UnitsMgr.DisplayStrWithUnits(isResource.UnitLength, UnitType.HOLE_DEPTH, "f1") + ")";
                         if (isResource.TieType == 14)
