@@ -87,11 +87,11 @@ namespace Galmevo.SPCommon
         {
             if (_PrintingSystem != null)
             {
-                _PrintingSystem.PageSettings.LeftMargin = (int)40;
-                _PrintingSystem.PageSettings.TopMargin = (int)40;
-                _PrintingSystem.PageSettings.RightMargin = (int)40;
-                _PrintingSystem.PageSettings.BottomMargin = (int)40;
-                _PrintingSystem.PageSettings.LeftMargin = (int)40;
+                _PrintingSystem.PageSettings.LeftMargin = 40;
+                _PrintingSystem.PageSettings.TopMargin = 40;
+                _PrintingSystem.PageSettings.RightMargin = 40;
+                _PrintingSystem.PageSettings.BottomMargin = 40;
+                _PrintingSystem.PageSettings.LeftMargin = 40;
                 _PrintingSystem.PageSettings.Landscape = true;
             }
             SettingsChanged();

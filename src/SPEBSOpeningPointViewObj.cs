@@ -75,7 +75,7 @@ namespace Galmevo.SPCommon
 
         public override void Draw(Set<ViewObjectMode> mode)
         {
-            GL.LineWidth((float)3.0);
+            GL.LineWidth(3.0f);
             glControl.SetLineStyle(LayerLineStyle.EvLineSolid);
             Color ptColor = _OpeningPoint.DisplayColor;
             GL.Color3(ptColor);
@@ -95,7 +95,7 @@ namespace Galmevo.SPCommon
 
             // Resets the width set above so the text and later lines are not drawn three pixels
             // wide.
-            GL.LineWidth((float)1.0);
+            GL.LineWidth(1.0f);
             // Labels sit at the midpoint of each arrow. The delay and the distance are aligned to
             // opposite sides of that point so they do not overlap.
             T3DVector text_coord = _OpeningPoint.Coords + _OpeningPoint.GetSpacingEnd();
@@ -132,7 +132,7 @@ namespace Galmevo.SPCommon
             // A dashed line joins the burden end to the rotation handle. The solid style is
             // restored afterwards for whatever draws next.
             glControl.SetLineStyle(LayerLineStyle.EvLineDashed);
-            GL.LineWidth((float)1.0);
+            GL.LineWidth(1.0f);
             GL.Color3(_OpeningPoint.DisplayColor);
             GL.Begin(PrimitiveType.LineStrip);
 

@@ -400,9 +400,9 @@ namespace Galmevo.SPCommon
                 PointF[] ptfEBS = new PointF[3];
                 ptfEBS[0].X = 0;
                 ptfEBS[0].Y = -circleradius;
-                ptfEBS[1].X = circleradius * (float)0.87;
+                ptfEBS[1].X = circleradius * 0.87f;
                 ptfEBS[1].Y = circleradius / 2;
-                ptfEBS[2].X = -circleradius * (float)0.87;
+                ptfEBS[2].X = -circleradius * 0.87f;
                 ptfEBS[2].Y = circleradius / 2;
                 // Each exception is drawn as the triangle rotated a further 20 degrees, so
                 // overlapping markers stay distinct. The transform is reset before each one, and
