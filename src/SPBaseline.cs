@@ -524,15 +524,15 @@ namespace Galmevo.SPCommon
 		/// <param name="selectedOnly"></param>
 		public void MakeReportItem(bool selectedOnly)
 		{
-			double hAng, highVA, lowHA, lowVA;
-			// work out the relative angles to the baseline, if there are any other baselines
+			double startDistance, startOffset, endDistance, endOffset;
+			// work out the distances along and offsets from the first baseline, if there are any other baselines
 			BaseBaseline base0 = this;
 			// Measures are taken relative to the first baseline of the blast, so every baseline in
 			// a report shares one reference. This baseline is used only when the list is empty.
 			if ((Owner as SPBlast).Baselines.Count > 0)
 				base0 = (Owner as SPBlast).Baselines[0];
-			base0.GetLocalMeasures(StartCoords, out hAng, out highVA);
-			base0.GetLocalMeasures(EndCoords, out lowHA, out lowVA);
+			base0.GetLocalMeasures(StartCoords, out startDistance, out startOffset);
+			base0.GetLocalMeasures(EndCoords, out endDistance, out endOffset);
 			double l3d = EVGeometricAlgor.Get3DLength(GetDrapedLine());
 
 			// make the rows
@@ -543,10 +543,10 @@ namespace Galmevo.SPCommon
 				UnitsMgr.Convert(EndCoords.X, UnitType.utLength),
 				UnitsMgr.Convert(EndCoords.Y, UnitType.utLength),
 				UnitsMgr.Convert(EndCoords.Z, UnitType.utLength),
-				UnitsMgr.Convert(highVA, UnitType.utLength),
-				UnitsMgr.Convert(hAng, UnitType.utLength),
-				UnitsMgr.Convert(lowVA, UnitType.utLength),
-				UnitsMgr.Convert(lowHA, UnitType.utLength),
+				UnitsMgr.Convert(startOffset, UnitType.utLength),
+				UnitsMgr.Convert(startDistance, UnitType.utLength),
+				UnitsMgr.Convert(endOffset, UnitType.utLength),
+				UnitsMgr.Convert(endDistance, UnitType.utLength),
 				(base0 as SPBaseline).ID, UnitsMgr.Convert(l3d, UnitType.utLength));
 
 			// rows

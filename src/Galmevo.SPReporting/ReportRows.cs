@@ -81,10 +81,10 @@ namespace Galmevo.SPReporting.Classes
 		public double EndX { get; set; }
 		public double EndY { get; set; }
 		public double EndZ { get; set; }
-		public double StartVerticalAngle { get; set; }
-		public double StartHorizontalAngle { get; set; }
-		public double EndVerticalAngle { get; set; }
-		public double EndHorizontalAngle { get; set; }
+		public double StartOffset { get; set; }
+		public double StartDistance { get; set; }
+		public double EndOffset { get; set; }
+		public double EndDistance { get; set; }
 		public string ReferenceBaselineID { get; set; }
 		public double Length3D { get; set; }
 		public List<RPTRow> Rows { get; } = new List<RPTRow>();
@@ -94,11 +94,11 @@ namespace Galmevo.SPReporting.Classes
 		}
 
 		public RPTBaseline(int index, string id, double startX, double startY, double startZ, double endX, double endY, double endZ,
-			double startVerticalAngle, double startHorizontalAngle, double endVerticalAngle, double endHorizontalAngle, string referenceBaselineID, double length3D)
+			double startOffset, double startDistance, double endOffset, double endDistance, string referenceBaselineID, double length3D)
 		{
 			Index = index; ID = id; StartX = startX; StartY = startY; StartZ = startZ; EndX = endX; EndY = endY; EndZ = endZ;
-			StartVerticalAngle = startVerticalAngle; StartHorizontalAngle = startHorizontalAngle; EndVerticalAngle = endVerticalAngle;
-			EndHorizontalAngle = endHorizontalAngle; ReferenceBaselineID = referenceBaselineID; Length3D = length3D;
+			StartOffset = startOffset; StartDistance = startDistance; EndOffset = endOffset;
+			EndDistance = endDistance; ReferenceBaselineID = referenceBaselineID; Length3D = length3D;
 		}
 	}
 
