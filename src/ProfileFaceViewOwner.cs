@@ -223,7 +223,10 @@ namespace Galmevo.SPCommon
                                 pts.Add(viewport.WorldToRect(v, rect));
                             }
 
-                            gr.DrawLines(p, pts.ToArray());
+                            // DrawLines throws when fewer than two points are given, so a vertical
+                            // profile with zero or one point draws no track.
+                            if (pts.Count >= 2)
+                                gr.DrawLines(p, pts.ToArray());
                         }
                         else
                         {
