@@ -69,9 +69,6 @@ namespace Galmevo.SPCommon.Printing
             _PrintingSystem.PageSettingsChanged += new System.EventHandler(printingSystem1_PageSettingsChanged);
 
             DefaultSettings();
-            // Half the page height is used because each row page splits into a side view on top
-            // and a top view below, and both share this scale.
-            SetPrintScale(Size.Round(new SizeF(_DrawRect.Width, _DrawRect.Height / 2)));
             CreateDocument();
         }
 
@@ -157,6 +154,8 @@ namespace Galmevo.SPCommon.Printing
             // the manager was built.
             Rectangle documentRect = new Rectangle(0, 0, (int)_PrintingSystem.Graph.ClientPageSize.Width, (int)_PrintingSystem.Graph.ClientPageSize.Height);
             _DrawRect = new Rectangle(documentRect.Location, documentRect.Size);
+            // Half the page height is used because each row page splits into a side view on top
+            // and a top view below, and both share this scale.
             SetPrintScale(Size.Round(new SizeF(_DrawRect.Width, _DrawRect.Height / 2)));
 
             // Rows without holes are skipped. BuildBaselineModel divides by the hole count, so an
