@@ -453,9 +453,9 @@ namespace Galmevo.SPCommon
                 string id = (iNode + 1).ToString();
                 if (lNode is BaseHole && (lNode as BaseHole).HoleID != "")
                 {
-                    // Spaces in the HoleID become commas, so an ID that contains spaces fills
-                    // several comma-separated fields.
-                    id = (lNode as BaseHole).HoleID.Replace(' ', ',');
+                    // Commas in the HoleID become spaces, so the ID stays one comma-separated
+                    // field.
+                    id = (lNode as BaseHole).HoleID.Replace(',', ' ');
                 }
                 // Count the Ties
                 numTies = 0;

@@ -281,6 +281,11 @@ namespace Galmevo.SPCommon.Tests
 			Assert.Equal(list, ChargeBlast.Lines(blast.WriteTimingLinkedList(out _, out _, false, DesignStateType.Design)));
 			blast.WriteMSWTimingLinkedList(out MemoryStream msw, out _, out _, 1, 1, 0);
 			Assert.Equal(new[] { "1,3" }.Concat(list.Skip(1)), ChargeBlast.Lines(new StreamReader(msw).ReadToEnd()));
+			// A hole ID with a space stays one field of the MSW list.
+			holes[1].HoleID = "B 2";
+			blast.WriteMSWTimingLinkedList(out msw, out _, out _, 1, 1, 0);
+			Assert.Equal("2,1,1,B 2", ChargeBlast.Lines(new StreamReader(msw).ReadToEnd())[4]);
+			holes[1].HoleID = "2";
 			// Format 1 adds the direction cosines and stemming; format 2 the diameter, and per deck its
 			// initiation points with their firing times.
 			Assert.Equal("2,1,1,2,0.00000,0.00000,-1.00000,3.0", ChargeBlast.Lines(blast.WriteTimingLinkedList(out _, out _, false, 1))[4]);
