@@ -553,6 +553,8 @@ namespace Galmevo.SPCommon
                         {
                             if(newHole.DesignAngle != 0)
                                 { difference.Scale(holeDesigndata.BenchHeight.Value / Math.Cos(newHole.DesignAngle.Value)); }
+                            else
+                                { difference.Scale(holeDesigndata.BenchHeight.Value); }
                             newHole.DesignCoords.AddVector(difference);
                         }
                         else
